@@ -1,0 +1,33 @@
+using UnityEngine;
+
+public class GenericDialogueGoal : QuestGoal
+{
+    public string personToTalkTo;
+
+    public override void Initialize()
+    {
+        base.Initialize();
+        GameEvents.dialogueEnded += dialogueComplete;
+    }
+
+    protected override void EvaluateGoal()
+    {
+        base.EvaluateGoal();
+        if (CurrentAmount >= RequiredAmount)
+        {
+            // The goal stops listening once the count is met, but Complete is not called from this
+            // class.
+            GameEvents.dialogueEnded -= dialogueComplete; // If we met our required amount, unsubscribe from the event
+        }
+    }
+
+    void dialogueComplete(string characterName)
+    {
+        if (characterName == personToTalkTo)
+        {
+            CurrentAmount += 1;
+            EvaluateGoal();
+            Debug.Log("dialoguecompleted");
+        }
+    }
+}

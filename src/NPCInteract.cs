@@ -1,0 +1,6 @@
+/// <summary>
+/// Takes its behaviour from Interactable and adds nothing of its own.
+/// </summary>
+public class NPCInteract : Interactable
+{
+}
