@@ -1,0 +1,7 @@
+/// <summary>
+/// Item data held by ItemDefinition.
+/// </summary>
+[System.Serializable]
+public class DeconstructingMats
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine.UIElements;
+
+/// <summary>
+/// The visual element that shows a stored item in the inventory grid.
+/// </summary>
+public class InventoryItemVisual : VisualElement
+{
+}

@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class BuildTests
+{
+    [Fact]
+    public void PlayerWalksIntoPileAndCollectsItsItemOnce()
+    {
+        StandIn.Reset();
+        Host.Ground();
+        var move = Host.Action("Move");
+        var interact = Host.Action("Interact");
+        var camera = Host.Make("Camera");
+        camera.SetActive(true);
+
+        var player = Host.Make("Player", new Vector3(0, 1, 0), "Player");
+        player.AddComponent<CharacterController>();
+        Host.Add<PlayerMovement>(player, ("speed", 4f), ("rotationSpeed", 360f),
+            ("movementInput", move), ("cameraTransform", camera.transform));
+        player.SetActive(true);
+
+        var pile = Host.Make("Pile", new Vector3(0, 1, 6));
+        Host.Box(pile, new Vector3(2, 2, 2), trigger: true);
+        Host.Add<CollectablePile>(pile, ("InteractInput", interact), ("_itemContainedHere", "Wood"), ("_amountIfNotRandom", 2));
+        pile.SetActive(true);
+
+        var collected = new List<(string, int)>();
+        GameEvents.InventoryChange handler = (item, amount) => collected.Add((item, amount));
+        GameEvents.ItemCollected += handler;
+        try
+        {
+            interact.action.Press();
+            interact.action.Release();
+            Assert.Empty(collected);
+
+            move.action.Perform(new Vector2(0, 1));
+            StandIn.Run(1.5f);
+            move.action.Release();
+            StandIn.Run(0.1f);
+            Assert.InRange(player.transform.position.z, 4.5f, 7f);
+
+            interact.action.Press();
+            interact.action.Release();
+            interact.action.Press();
+            Assert.Equal(new[] { ("Wood", 2) }, collected);
+        }
+        finally
+        {
+            GameEvents.ItemCollected -= handler;
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Scene building through the stand-in's host hooks, shared by the tests.</summary>
+static class Host
+{
+    /// <summary>An inactive object, so its components wake only when the test activates it.</summary>
+    public static GameObject Make(string name, Vector3 position = default, string tag = "Untagged", Transform parent = null)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.tag = tag;
+        if (parent != null) go.transform.SetParent(parent);
+        go.transform.position = position;
+        return go;
+    }
+
+    public static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+    {
+        var c = go.AddComponent<T>();
+        foreach (var (field, value) in fields) StandIn.Set(c, field, value);
+        return c;
+    }
+
+    public static InputActionReference Action(string name) => InputActionReference.Create(new InputAction(name));
+
+    public static BoxCollider Box(GameObject go, Vector3 size, bool trigger = false)
+    {
+        var box = go.AddComponent<BoxCollider>();
+        box.size = size;
+        box.isTrigger = trigger;
+        return box;
+    }
+
+    public static GameObject Ground() 
+    {
+        var ground = Make("Ground", new Vector3(0, -0.5f, 0));
+        Box(ground, new Vector3(200, 1, 200));
+        ground.SetActive(true);
+        return ground;
+    }
+}
