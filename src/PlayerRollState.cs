@@ -30,6 +30,7 @@ public class PlayerRollState : PlayerBaseState
     {
         base.UpdateState();
         CheckSwitchState();
+        HandleRoll();
         RollTime -= Time.deltaTime;
     }
 

@@ -153,28 +153,28 @@ public class PlayerStateMachine : MonoBehaviour
         // set up input action feature for movement
         // R&D Reference: Unity Input System, Unity Action Input System
         // http://docs.unity3d.com/Packages/com.unity.inputsystem@1.0/manual/index.html
-        MovementInputReference.action.started += Ctx => OnMovementInput(Ctx);
+        MovementInputReference.action.started += OnMovementInput;
         // Movement listens to started, performed and canceled so the stored vector returns to zero
         // on release.
-        MovementInputReference.action.canceled += Ctx => OnMovementInput(Ctx);
-        MovementInputReference.action.performed += Ctx => OnMovementInput(Ctx);
+        MovementInputReference.action.canceled += OnMovementInput;
+        MovementInputReference.action.performed += OnMovementInput;
 
         // set up input action feature for jumping
-        JumpInputReference.action.performed += Ctx => OnJumpInput(Ctx);
+        JumpInputReference.action.performed += OnJumpInput;
         // Listening to canceled as well lets ReadValueAsButton report false on release, clearing
         // the held flag.
-        JumpInputReference.action.canceled += Ctx => OnJumpInput(Ctx);
+        JumpInputReference.action.canceled += OnJumpInput;
 
         // set up input action feature for crouching
-        CrouchRollInputReference.action.performed += Ctx => OnCrouchInput(Ctx);
-        CrouchRollInputReference.action.canceled += Ctx => OnCrouchInput(Ctx);
+        CrouchRollInputReference.action.performed += OnCrouchInput;
+        CrouchRollInputReference.action.canceled += OnCrouchInput;
 
         // set up input action feature for crawling
-        CrawlInputReference.action.performed += Ctx => OnCrawlInput(Ctx);
+        CrawlInputReference.action.performed += OnCrawlInput;
 
         // set up input action feature for sprinting
-        SprintInputReference.action.performed += Ctx => OnSprintInput(Ctx);
-        SprintInputReference.action.canceled += Ctx => OnSprintInput(Ctx);
+        SprintInputReference.action.performed += OnSprintInput;
+        SprintInputReference.action.canceled += OnSprintInput;
 
         // set animation parameter hashes
         _isWalkingHash = Animator.StringToHash("IsWalking");
@@ -383,19 +383,19 @@ public class PlayerStateMachine : MonoBehaviour
 
         // unsubscribe from input events (note, started, performed, canceled events are called separately in InputSystem)
         // R&D Reference: Unity Input System, Unity Action Input System
-        JumpInputReference.action.performed -= Ctx => OnJumpInput(Ctx);
-        JumpInputReference.action.canceled -= Ctx => OnJumpInput(Ctx);
+        JumpInputReference.action.performed -= OnJumpInput;
+        JumpInputReference.action.canceled -= OnJumpInput;
 
         // R&D Reference: Unity Input System, Unity Action Input System
-        CrouchRollInputReference.action.performed -= Ctx => OnCrouchInput(Ctx);
-        CrouchRollInputReference.action.canceled -= Ctx => OnCrouchInput(Ctx);
+        CrouchRollInputReference.action.performed -= OnCrouchInput;
+        CrouchRollInputReference.action.canceled -= OnCrouchInput;
 
         // R&D Reference: Unity Input System, Unity Action Input System
-        CrawlInputReference.action.performed -= Ctx => OnCrawlInput(Ctx);
+        CrawlInputReference.action.performed -= OnCrawlInput;
 
         // R&D Reference: Unity Input System, Unity Action Input System
-        SprintInputReference.action.performed -= Ctx => OnSprintInput(Ctx);
-        SprintInputReference.action.canceled -= Ctx => OnSprintInput(Ctx);
+        SprintInputReference.action.performed -= OnSprintInput;
+        SprintInputReference.action.canceled -= OnSprintInput;
 
         // update player death count
         PlayerInformation.numPlayerDeaths++;
@@ -419,19 +419,19 @@ public class PlayerStateMachine : MonoBehaviour
             MovementInputReference.action.performed += OnMovementInput;
 
             // set up input action feature for jumping
-            JumpInputReference.action.performed += Ctx => OnJumpInput(Ctx);
-            JumpInputReference.action.canceled += Ctx => OnJumpInput(Ctx);
+            JumpInputReference.action.performed += OnJumpInput;
+            JumpInputReference.action.canceled += OnJumpInput;
 
             // set up input action feature for crouching
-            CrouchRollInputReference.action.performed += Ctx => OnCrouchInput(Ctx);
-            CrouchRollInputReference.action.canceled += Ctx => OnCrouchInput(Ctx);
+            CrouchRollInputReference.action.performed += OnCrouchInput;
+            CrouchRollInputReference.action.canceled += OnCrouchInput;
 
             // set up input action feature for crawling
-            CrawlInputReference.action.performed += Ctx => OnCrawlInput(Ctx);
+            CrawlInputReference.action.performed += OnCrawlInput;
 
             // set up input action feature for sprinting
-            SprintInputReference.action.performed += Ctx => OnSprintInput(Ctx);
-            SprintInputReference.action.canceled += Ctx => OnSprintInput(Ctx);
+            SprintInputReference.action.performed += OnSprintInput;
+            SprintInputReference.action.canceled += OnSprintInput;
 
             _actionsSubscribed = true;
 
@@ -452,22 +452,22 @@ public class PlayerStateMachine : MonoBehaviour
 
         // unsubscribe from input events (note, started, performed, canceled events are called separately in InputSystem)
         // R&D Reference: Unity Input System, Unity Action Input System
-        JumpInputReference.action.performed -= Ctx => OnJumpInput(Ctx);
-        JumpInputReference.action.canceled -= Ctx => OnJumpInput(Ctx);
+        JumpInputReference.action.performed -= OnJumpInput;
+        JumpInputReference.action.canceled -= OnJumpInput;
 
         // unsubscribe from input events (note, started, performed, canceled events are called separately in InputSystem)
         // R&D Reference: Unity Input System, Unity Action Input System
-        CrouchRollInputReference.action.performed -= Ctx => OnCrouchInput(Ctx);
-        CrouchRollInputReference.action.canceled -= Ctx => OnCrouchInput(Ctx);
+        CrouchRollInputReference.action.performed -= OnCrouchInput;
+        CrouchRollInputReference.action.canceled -= OnCrouchInput;
 
         // unsubscribe from input events (note, started, performed, canceled events are called separately in InputSystem)
         // R&D Reference: Unity Input System, Unity Action Input System
-        CrawlInputReference.action.performed -= Ctx => OnCrawlInput(Ctx);
+        CrawlInputReference.action.performed -= OnCrawlInput;
 
         // unsubscribe from input events (note, started, performed, canceled events are called separately in InputSystem)
         // R&D Reference: Unity Input System, Unity Action Input System
-        SprintInputReference.action.performed -= Ctx => OnSprintInput(Ctx);
-        SprintInputReference.action.canceled -= Ctx => OnSprintInput(Ctx);
+        SprintInputReference.action.performed -= OnSprintInput;
+        SprintInputReference.action.canceled -= OnSprintInput;
 
         // Allows the next OnEnable to subscribe again.
         _actionsSubscribed = false;

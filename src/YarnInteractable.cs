@@ -76,6 +76,7 @@ public class YarnInteractable : MonoBehaviour
         inputs.SwitchCurrentActionMap("UI");
         Debug.Log("current map: " + inputs.currentActionMap);
         PlayerMovement.inConversation = true;
+        PlayerStateMachine.InConversation = true;
         //sets the npc to rotate towards player
         rotateTowards(playerModel.position);
 
@@ -90,6 +91,7 @@ public class YarnInteractable : MonoBehaviour
             inputs.SwitchCurrentActionMap("Gameplay");
             Debug.Log("current map: " + inputs.currentActionMap);
             PlayerMovement.inConversation = false;
+            PlayerStateMachine.InConversation = false;
             isCurrentConversation = false;
             interactable = true;
 

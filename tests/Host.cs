@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -24,6 +25,18 @@ static class Host
         var c = go.AddComponent<T>();
         foreach (var (field, value) in fields) StandIn.Set(c, field, value);
         return c;
+    }
+
+    /// <summary>Reads a field by name, private ones included.</summary>
+    public static object Get(object target, string field)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static |
+                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f != null) return f.GetValue(target);
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
     }
 
     public static InputActionReference Action(string name) => InputActionReference.Create(new InputAction(name));

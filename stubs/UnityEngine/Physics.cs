@@ -69,13 +69,12 @@ namespace UnityEngine
         public void Move(Vector3 motion)
         {
             Vector3 start = transform.position;
-            float oldBottom = bounds.min.y;
             transform.position = start + motion;
             isGrounded = false;
             foreach (var ground in Physics.Solids().Where(c => c.gameObject != gameObject))
             {
                 Bounds me = bounds, b = ground.bounds;
-                if (!me.Intersects(b) || oldBottom < b.max.y - 0.05f || motion.y > 0) continue;
+                if (!me.Intersects(b) || me.center.y < b.max.y || motion.y > 0) continue;
                 transform.position += new Vector3(0, b.max.y - me.min.y, 0);
                 isGrounded = true;
                 var hit = new ControllerColliderHit { collider = ground, normal = Vector3.up, point = new Vector3(transform.position.x, b.max.y, transform.position.z) };
@@ -127,16 +126,15 @@ namespace UnityEngine
             if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) velocity.y = 0;
             if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) velocity.z = 0;
             var own = GetComponent<Collider>();
-            float oldBottom = own != null ? own.bounds.min.y : position.y;
             position += velocity * dt;
             if (velocity.y > 0) return;
             foreach (var ground in Physics.Solids().Where(c => c.gameObject != gameObject))
             {
                 Bounds b = ground.bounds;
                 float bottom = own != null ? own.bounds.min.y : position.y;
-                Vector3 p = position;
-                bool above = p.x >= b.min.x && p.x <= b.max.x && p.z >= b.min.z && p.z <= b.max.z;
-                if (above && bottom < b.max.y && oldBottom >= b.max.y - 0.05f)
+                Vector3 p = own != null ? own.bounds.center : position;
+                bool above = p.x >= b.min.x && p.x <= b.max.x && p.z >= b.min.z && p.z <= b.max.z && p.y >= b.max.y;
+                if (above && bottom < b.max.y)
                 {
                     position += new Vector3(0, b.max.y - bottom, 0);
                     velocity = Vector3.zero;
