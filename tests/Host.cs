@@ -39,6 +39,28 @@ static class Host
         throw new MissingFieldException(target.GetType().Name, field);
     }
 
+    /// <summary>A DialogueRunner whose project holds the game's .yarn files.</summary>
+    public static Yarn.Unity.DialogueRunner Runner(string name, string tag = "Untagged", string extraYarn = null)
+    {
+        var go = Make(name, tag: tag);
+        var project = Yarn.Unity.YarnProject.FromFiles(Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Dialogue"), "*.yarn"));
+        if (extraYarn != null) project.AddSource(extraYarn);
+        var runner = Add<Yarn.Unity.DialogueRunner>(go, ("yarnProject", project));
+        go.SetActive(true);
+        return runner;
+    }
+
+    /// <summary>What the game logs while the action runs.</summary>
+    public static string Capture(Action action)
+    {
+        var previous = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try { action(); }
+        finally { Console.SetOut(previous); }
+        return log.ToString();
+    }
+
     public static InputActionReference Action(string name) => InputActionReference.Create(new InputAction(name));
 
     public static BoxCollider Box(GameObject go, Vector3 size, bool trigger = false)

@@ -117,18 +117,25 @@ namespace UnityEngine
             }
         }
 
+        Vector3 Frozen(Vector3 v)
+        {
+            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0;
+            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
+            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
+            return v;
+        }
+
         internal void Simulate(float dt)
         {
             if (isKinematic) return;
-            if (useGravity) velocity += Physics.gravity * dt;
             velocity *= Mathf.Clamp01(1f - drag * dt);
-            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) velocity.x = 0;
-            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) velocity.y = 0;
-            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) velocity.z = 0;
+            Vector3 before = Frozen(velocity);
+            if (useGravity) velocity += Physics.gravity * dt;
+            velocity = Frozen(velocity);
             var own = GetComponent<Collider>();
-            position += velocity * dt;
+            position += (before + velocity) * 0.5f * dt;
             if (velocity.y > 0) return;
-            foreach (var ground in Physics.Solids().Where(c => c.gameObject != gameObject))
+            foreach (var ground in Physics.Solids().Where(c => c.gameObject != gameObject && !(c is CharacterController)))
             {
                 Bounds b = ground.bounds;
                 float bottom = own != null ? own.bounds.min.y : position.y;

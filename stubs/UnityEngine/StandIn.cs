@@ -64,6 +64,7 @@ namespace UnityEngine
             Time.now = 0; Time.deltaTime = 0; Time.frameCount = 0;
             _fixedAccumulator = 0;
             QuitRequested = false;
+            Random.InitState(0);
         }
 
         public static void Run(float seconds, float dt = 0.02f)
