@@ -13,6 +13,7 @@ public class QuestSpawnManager : MonoBehaviour
     [SerializeField] private GameObject GasCan;
 
     public static GameObject firePrefab;
+    [SerializeField] private GameObject _firePrefab;
     [SerializeField] private Transform fireSpawnLocation;
 
     private float fireTimer;
@@ -20,7 +21,7 @@ public class QuestSpawnManager : MonoBehaviour
     private bool fireStarted;
     void Awake()
     {
-        
+        firePrefab = _firePrefab;
     }
 
     void Update()
@@ -36,6 +37,7 @@ public class QuestSpawnManager : MonoBehaviour
         {
             fireSpawnLocation.gameObject.GetComponent<FireSpread>().timerStarted = true;
             fireStarted = true;
+            GameEvents.StartFire();
         }
     }
 }
