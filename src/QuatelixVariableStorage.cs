@@ -100,21 +100,25 @@ public class QuatelixVariableStorage : VariableStorageBehaviour
         return yarnVariables.ContainsKey(variableName);
     }
 
+    /// <summary>
+    /// The variables as OnSave last listed them; null until the first save.
+    /// </summary>
+    private List<variableInfo> SavedYarnInformation;
+
     public void OnSave()
     {
-        // The list is built and then dropped, so nothing is written anywhere.
+        // The list is kept in SavedYarnInformation, where OnLoad reads it back.
         List<variableInfo> vInfo = new List<variableInfo>();
         foreach (KeyValuePair<string, variableInfo> pair in yarnVariables)
         {
             vInfo.Add(pair.Value);
         }
+        SavedYarnInformation = vInfo;
     }
 
     public void OnLoad()
     {
-        // The list is always new and empty, so the null check always passes. The Clear call then
-        // wipes every variable and nothing is added back.
-        List<variableInfo> SavedYarnInformation = new List<variableInfo>();
+        // Without a save nothing changes; otherwise every variable is replaced by the saved ones.
         if (SavedYarnInformation != null)
         {
             Clear();

@@ -40,6 +40,32 @@ public class QuestManager : MonoBehaviour
         }
     }
     
+    void OnEnable()
+    {
+        GameEvents.NewQuest += NewQuest;
+        GameEvents.AQuestWasCompleted += QuestCompleted;
+    }
+
+    void OnDisable()
+    {
+        GameEvents.NewQuest -= NewQuest;
+        GameEvents.AQuestWasCompleted -= QuestCompleted;
+    }
+
+    /// <summary>
+    /// A quest handed out by name becomes available and active at once.
+    /// </summary>
+    void NewQuest(string questName)
+    {
+        MakeQuestAvailable(questName);
+        ActivateQuest(questName);
+    }
+
+    void QuestCompleted(Quest quest)
+    {
+        CompleteQuest(quest.StaticInfo.QuestName);
+    }
+
     /// <summary>
     /// Only quests already made available can start; a new main quest replaces the previous active
     /// one.

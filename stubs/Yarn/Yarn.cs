@@ -146,8 +146,10 @@ namespace Yarn.Unity
             return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        /// <summary>Static methods marked [YarnCommand] in the assemblies that use this one.</summary>
         static Dictionary<string, MethodInfo> StaticCommands() => _staticCommands ??= AppDomain.CurrentDomain.GetAssemblies()
-            .Where(a => !a.IsDynamic).SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+            .Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == typeof(YarnCommandAttribute).Assembly.GetName().Name))
+            .SelectMany(a => a.GetTypes())
             .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             .Select(m => (m, attr: m.GetCustomAttribute<YarnCommandAttribute>()))
             .Where(x => x.attr != null)
