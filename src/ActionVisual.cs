@@ -20,8 +20,9 @@ public class ActionVisual : VisualElement
     /// Adds an icon and a label as children. Inverted adds reverseFlexRow so a stylesheet can swap
     /// their order. The element starts hidden until its visibility is changed.
     /// </summary>
-    public ActionVisual(InputActionReference inputContext, string flavorText, bool inverted)
+    public ActionVisual(ActionIconDefinition actionIconDefinition, InputActionReference inputContext, string flavorText, bool inverted)
     {
+        m_ActionIcon = actionIconDefinition;
         m_InputContext = inputContext;
         VisualElement actionIcon = new VisualElement()
         {

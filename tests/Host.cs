@@ -61,6 +61,11 @@ static class Host
         return log.ToString();
     }
 
+    /// <summary>A UIDocument showing one of the game's views from src/UI.</summary>
+    public static UnityEngine.UIElements.UIDocument View(GameObject go, string file) =>
+        Add<UnityEngine.UIElements.UIDocument>(go, ("visualTreeAsset",
+            UnityEngine.UIElements.VisualTreeAsset.FromFile(Path.Combine(AppContext.BaseDirectory, "UI", file))));
+
     public static InputActionReference Action(string name) => InputActionReference.Create(new InputAction(name));
 
     public static BoxCollider Box(GameObject go, Vector3 size, bool trigger = false)
