@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 //SceneTransferObj Info:
 // - Simply creates a script you can drag into the scene
 // - attach a box collider. When the player is within it and presses interact, it takes them to the specified scene string
-public class SceneTransferObj : MonoBehaviour
+public class SceneTransferObj : MonoBehaviour, IDataPersistance
 {
     [Header("Strings for changing scenes. OriginScene is just used as a note to tell yourself what this connects to")]
     [SerializeField] protected string originScene;
@@ -85,11 +85,11 @@ public class SceneTransferObj : MonoBehaviour
     /// Data Persistance
     /// </summary>
 
-    protected void LoadData(GameData data)
+    public void LoadData(GameData data)
     {
     }
 
-    protected void SaveData(GameData data)
+    public void SaveData(GameData data)
     {
         data.lastSceneLoaded = currentScene;
     }
