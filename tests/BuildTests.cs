@@ -11,14 +11,7 @@ public class BuildTests
         Host.Ground();
         var move = Host.Action("Move");
         var interact = Host.Action("Interact");
-        var camera = Host.Make("Camera");
-        camera.SetActive(true);
-
-        var player = Host.Make("Player", new Vector3(0, 1, 0), "Player");
-        player.AddComponent<CharacterController>();
-        Host.Add<PlayerMovement>(player, ("speed", 4f), ("rotationSpeed", 360f),
-            ("movementInput", move), ("cameraTransform", camera.transform));
-        player.SetActive(true);
+        var player = Host.WalkingPlayer(new Vector3(0, 1, 0), 4f, move);
 
         var pile = Host.Make("Pile", new Vector3(0, 1, 6));
         Host.Box(pile, new Vector3(2, 2, 2), trigger: true);

@@ -7,28 +7,6 @@ using Xunit;
 
 public class GuardTests
 {
-    const int TargetLayer = 8, ObstacleLayer = 9;
-
-    static GameObject Player(Vector3 position)
-    {
-        var components = Host.Make("PlayerComponents");
-        var player = Host.Make("Player", position, "Player", components.transform);
-        player.layer = TargetLayer;
-        player.AddComponent<CharacterController>();
-        player.SetActive(true);
-        components.SetActive(true);
-        return player;
-    }
-
-    static FieldOfView Cone(Transform parent, float radius = 15f, float angle = 90f)
-    {
-        var cone = Host.Make("FieldOfView", parent.position + Vector3.up, parent: parent);
-        var fov = Host.Add<FieldOfView>(cone, ("viewRadius", radius), ("viewAngle", angle), ("meshResolution", 0.5f),
-            ("targetMask", (LayerMask)(1 << TargetLayer)), ("obstacleMask", (LayerMask)(1 << ObstacleLayer)));
-        cone.SetActive(true);
-        return fov;
-    }
-
     [Fact]
     public void SelectorStaysOnRunningMovesOnAfterFailureAndResets()
     {
@@ -83,10 +61,10 @@ public class GuardTests
         StandIn.Reset();
         var guard = Host.Make("Guard");
         guard.SetActive(true);
-        Cone(guard.transform, radius: 10f);
-        var player = Player(new Vector3(0, 1, 6));
+        Host.Cone(guard.transform, radius: 10f);
+        var player = Host.PlayerUnderComponents(new Vector3(0, 1, 6));
         var wall = Host.Make("Wall", new Vector3(0, 1, 3));
-        wall.layer = ObstacleLayer;
+        wall.layer = Host.ObstacleLayer;
         Host.Box(wall, new Vector3(4, 4, 0.5f));
 
         var events = new List<string>();
@@ -133,7 +111,7 @@ public class GuardTests
         model.SetActive(true);
         body.SetActive(true);
         Host.Make("Spawn", position, parent: guard.transform).SetActive(true);
-        Cone(guard.transform);
+        Host.Cone(guard.transform);
         var tree = Host.Add<AIBaseTree>(guard, ("player", GameObject.Find("PlayerComponents")), ("distanceThreshold", 2f));
         guard.SetActive(true);
         return (tree, ai, animator, body);
@@ -143,7 +121,7 @@ public class GuardTests
     public void GuardPatrolsToRandomPointsPausesThereAndBarks()
     {
         StandIn.Reset();
-        Player(new Vector3(0, 1, -100));
+        Host.PlayerUnderComponents(new Vector3(0, 1, -100));
         var barks = Host.Runner("Barks", "Bark System");
         var (tree, ai, animator, _) = Guard(Vector3.zero);
 
@@ -169,7 +147,7 @@ public class GuardTests
     public void GuardChasesAttacksSearchesTheLastKnownPositionAndReturnsToSpawn()
     {
         StandIn.Reset();
-        var player = Player(new Vector3(0, 1, 10));
+        var player = Host.PlayerUnderComponents(new Vector3(0, 1, 10));
         Host.Runner("Barks", "Bark System");
         var (tree, ai, animator, body) = Guard(Vector3.zero);
 
@@ -202,11 +180,11 @@ public class GuardTests
     {
         StandIn.Reset();
         Host.Ground();
-        var player = Player(new Vector3(0, 1, -200));
+        var player = Host.PlayerUnderComponents(new Vector3(0, 1, -200));
         var robber = Host.Make("Robber");
         var agent = robber.AddComponent<NavMeshAgent>();
         agent.speed = 5f;
-        Cone(robber.transform);
+        Host.Cone(robber.transform);
         var points = new[] { new Vector3(10, 0, 0), new Vector3(10, 0, 10), new Vector3(0, 0, 10) }
             .Select((p, i) => { var g = Host.Make("Point" + i, p); g.SetActive(true); return g.transform; }).ToArray();
         var molotov = Host.Make("Molotov");

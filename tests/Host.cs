@@ -76,6 +76,55 @@ static class Host
         return box;
     }
 
+    public const int TargetLayer = 8, ObstacleLayer = 9;
+
+    /// <summary>The "Player"-tagged player as child 0 of "PlayerComponents", on the guards' target layer.</summary>
+    public static GameObject PlayerUnderComponents(Vector3 position)
+    {
+        var components = Make("PlayerComponents");
+        var player = Make("Player", position, "Player", components.transform);
+        player.layer = TargetLayer;
+        player.AddComponent<CharacterController>();
+        player.SetActive(true);
+        components.SetActive(true);
+        return player;
+    }
+
+    /// <summary>A guard's view cone, at eye height under the guard it reports for.</summary>
+    public static GameObject Cone(Transform parent, float radius = 15f, float angle = 90f)
+    {
+        var cone = Make("FieldOfView", parent.position + Vector3.up, parent: parent);
+        Add<FieldOfView>(cone, ("viewRadius", radius), ("viewAngle", angle), ("meshResolution", 0.5f),
+            ("targetMask", (LayerMask)(1 << TargetLayer)), ("obstacleMask", (LayerMask)(1 << ObstacleLayer)));
+        cone.SetActive(true);
+        return cone;
+    }
+
+    /// <summary>A player moved by PlayerMovement, seen from a camera turned by the given yaw.</summary>
+    public static GameObject WalkingPlayer(Vector3 position, float speed, InputActionReference move, float cameraYaw = 0)
+    {
+        var camera = Make("Camera");
+        camera.transform.eulerAngles = new Vector3(0, cameraYaw, 0);
+        camera.SetActive(true);
+        var player = Make("Player", position, "Player");
+        player.AddComponent<CharacterController>();
+        Add<PlayerMovement>(player, ("speed", speed), ("rotationSpeed", 360f), ("movementInput", move), ("cameraTransform", camera.transform));
+        player.SetActive(true);
+        return player;
+    }
+
+    /// <summary>A PlayerInput with "Gameplay" (holding an interact action) and "UI" maps.</summary>
+    public static PlayerInput Input(out InputActionReference interact)
+    {
+        var gameplay = new InputActionMap("Gameplay");
+        interact = InputActionReference.Create(gameplay.AddAction("Interact"));
+        var go = Make("Input");
+        var input = go.AddComponent<PlayerInput>();
+        input.actionMaps.AddRange(new[] { gameplay, new InputActionMap("UI") });
+        go.SetActive(true);
+        return input;
+    }
+
     public static GameObject Ground() 
     {
         var ground = Make("Ground", new Vector3(0, -0.5f, 0));

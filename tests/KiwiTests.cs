@@ -7,8 +7,6 @@ using KiwiNode = TheKiwiCoder.Node;
 
 public class KiwiTests
 {
-    const int TargetLayer = 8;
-
     static T Node<T>(params (string field, object value)[] fields) where T : KiwiNode
     {
         var node = ScriptableObject.CreateInstance<T>();
@@ -21,17 +19,6 @@ public class KiwiTests
         var node = ScriptableObject.CreateInstance<T>();
         node.children.AddRange(children);
         return node;
-    }
-
-    static GameObject Player(Vector3 position)
-    {
-        var components = Host.Make("PlayerComponents");
-        var player = Host.Make("Player", position, "Player", components.transform);
-        player.layer = TargetLayer;
-        player.AddComponent<CharacterController>();
-        player.SetActive(true);
-        components.SetActive(true);
-        return player;
     }
 
     /// <summary>A guard as the level holds it: body with animator, spawn marker, muzzle, view cone.</summary>
@@ -47,10 +34,7 @@ public class KiwiTests
         body.SetActive(true);
         Host.Make("Spawn", position, parent: guard.transform).SetActive(true);
         Host.Make("Muzzle", position + Vector3.up, parent: guard.transform).SetActive(true);
-        var cone = Host.Make("FieldOfView", position + Vector3.up, parent: guard.transform);
-        Host.Add<FieldOfView>(cone, ("viewRadius", 15f), ("viewAngle", 90f), ("meshResolution", 0.5f),
-            ("targetMask", (LayerMask)(1 << TargetLayer)), ("obstacleMask", (LayerMask)0));
-        cone.SetActive(true);
+        var cone = Host.Cone(guard.transform);
         Host.Add<BehaviourTreeRunner>(guard, ("root", root));
         guard.SetActive(true);
         return (guard, ai, animator, cone);
@@ -60,18 +44,14 @@ public class KiwiTests
     public void PatrolWandersPausesBarksAndFailsOnlyOnItsOwnGuardsSighting()
     {
         StandIn.Reset();
-        Player(new Vector3(0, 1, 8));
+        Host.PlayerUnderComponents(new Vector3(0, 1, 8));
         Host.Runner("Barks", "Bark System");
         var patrol = Node<Patrol>();
         var (_, ai, animator, cone) = Guard(patrol, Vector3.zero);
         cone.transform.rotation = Quaternion.Euler(0, 180, 0);
         var other = Host.Make("OtherGuard", new Vector3(0, 0, 16));
         other.SetActive(true);
-        var otherCone = Host.Make("FieldOfView", new Vector3(0, 1, 16), parent: other.transform);
-        otherCone.transform.rotation = Quaternion.Euler(0, 180, 0);
-        Host.Add<FieldOfView>(otherCone, ("viewRadius", 15f), ("viewAngle", 90f), ("meshResolution", 0.5f),
-            ("targetMask", (LayerMask)(1 << TargetLayer)), ("obstacleMask", (LayerMask)0));
-        otherCone.SetActive(true);
+        Host.Cone(other.transform).transform.rotation = Quaternion.Euler(0, 180, 0);
 
         for (int frame = 0; frame < 1000 && animator.currentState != "Patrol Idle"; frame++) StandIn.Step();
         var arrived = ai.position;
@@ -103,7 +83,7 @@ public class KiwiTests
     public void GuardTreeChasesHoldsInMeleeThenChecksSearchesAndReturnsOrFailsOnASighting()
     {
         StandIn.Reset();
-        var player = Player(new Vector3(0, 1, 8));
+        var player = Host.PlayerUnderComponents(new Vector3(0, 1, 8));
         Host.Runner("Barks", "Bark System");
         var chase = Node<Chase>(("distanceThreshold", 2f));
         var attack = Node<Attack>(("distanceThreshold", 3f));
@@ -161,7 +141,7 @@ public class KiwiTests
     public void RangedAttackFiresFiveShotsThreeSecondsApartPausesAndEndsWhenThePlayerLeaves()
     {
         StandIn.Reset();
-        var player = Player(new Vector3(0, 1, 6));
+        var player = Host.PlayerUnderComponents(new Vector3(0, 1, 6));
         var projectile = Host.Make("Projectile");
         projectile.AddComponent<Rigidbody>().useGravity = false;
         StandIn.Asset(projectile);
@@ -206,7 +186,7 @@ public class KiwiTests
     public void CompanionStaysFollowsAfterFollowPlayerThenWalksToTheGatherPointAndGathers()
     {
         StandIn.Reset();
-        var player = Player(new Vector3(0, 1, 10));
+        var player = Host.PlayerUnderComponents(new Vector3(0, 1, 10));
         var runner = Host.Runner("Dialogue Runner", "Dialogue Runner", Commands);
         var gatherPoint = Host.Make("Gather Point", new Vector3(20, 0, 20), "Gather Point");
         Host.Box(gatherPoint, new Vector3(4, 2, 4), trigger: true);
@@ -255,7 +235,7 @@ public class KiwiTests
     public void FollowFailsAfterUnfollowPlayer()
     {
         StandIn.Reset();
-        Player(new Vector3(0, 1, 10));
+        Host.PlayerUnderComponents(new Vector3(0, 1, 10));
         var runner = Host.Runner("Dialogue Runner", "Dialogue Runner", Commands);
         var follow = Node<Follow>(("distanceThreshold", 2f));
         Companion(follow, Vector3.zero);

@@ -160,12 +160,7 @@ public class PlayerTests
     public void ConversationWithAnNpcFreezesTheStateMachineUntilItEnds()
     {
         var r = Player(underPlayerComponents: true);
-        var gameplay = new InputActionMap("Gameplay");
-        var interact = InputActionReference.Create(gameplay.AddAction("Interact"));
-        var inputObject = Host.Make("Input");
-        var input = inputObject.AddComponent<PlayerInput>();
-        input.actionMaps.AddRange(new[] { gameplay, new InputActionMap("UI") });
-        inputObject.SetActive(true);
+        var input = Host.Input(out var interact);
 
         var runner = Host.Make("Dialogue Runner");
         var project = ScriptableObject.CreateInstance<YarnProject>();
@@ -248,13 +243,7 @@ public class PlayerTests
         StandIn.Reset();
         Host.Ground();
         var move = Host.Action("Move");
-        var camera = Host.Make("Camera");
-        camera.transform.eulerAngles = new Vector3(0, 90, 0);
-        camera.SetActive(true);
-        var player = Host.Make("Player", new Vector3(0, 3, 0), "Player");
-        player.AddComponent<CharacterController>();
-        Host.Add<PlayerMovement>(player, ("speed", 4f), ("rotationSpeed", 360f), ("movementInput", move), ("cameraTransform", camera.transform));
-        player.SetActive(true);
+        var player = Host.WalkingPlayer(new Vector3(0, 3, 0), 4f, move, cameraYaw: 90);
         StandIn.Run(1f);
         Assert.Equal(1f, player.transform.position.y, 2);
 

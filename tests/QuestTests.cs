@@ -141,17 +141,8 @@ public class QuestTests
     public void TalkingNearAnNpcRunsItsNodeInTheUiMapAndQuestsAndTagsSteerTheTalk()
     {
         StandIn.Reset();
-        var components = Host.Make("PlayerComponents");
-        var player = Host.Make("Player", new Vector3(0, 1, -10), "Player", components.transform);
-        player.AddComponent<CharacterController>();
-        player.SetActive(true);
-        components.SetActive(true);
-        var gameplay = new InputActionMap("Gameplay");
-        var interact = InputActionReference.Create(gameplay.AddAction("Interact"));
-        var inputObject = Host.Make("Input");
-        var input = inputObject.AddComponent<PlayerInput>();
-        input.actionMaps.AddRange(new[] { gameplay, new InputActionMap("UI") });
-        inputObject.SetActive(true);
+        var player = Host.PlayerUnderComponents(new Vector3(0, 1, -10));
+        var input = Host.Input(out var interact);
         var runner = Host.Runner("Dialogue Runner", extraYarn:
             "title: Greeting\n---\nFirewatcher: Hello.\n<<set_tag Firewatcher>>\n<<set_tag QuestBox>>\nYou spoke to {check_tag()}.\n===\n");
         var firewatcher = Talker("Firewatcher", "Firewatcher", "Greeting", input, interact, new Vector3(0, 1, 0));

@@ -160,12 +160,7 @@ public class WorldTests
             StandIn.Reset();
             Host.Ground();
             var move = Host.Action("Move");
-            var camera = Host.Make("Camera");
-            camera.SetActive(true);
-            var player = Host.Make("Player", new Vector3(0, 1, 0), "Player");
-            player.AddComponent<CharacterController>();
-            Host.Add<PlayerMovement>(player, ("speed", speed), ("rotationSpeed", 360f), ("movementInput", move), ("cameraTransform", camera.transform));
-            player.SetActive(true);
+            Host.WalkingPlayer(new Vector3(0, 1, 0), speed, move);
             var listener = Host.Make("Guard", new Vector3(distance, 1, 0));
             listener.AddComponent<ListenForNoise>();
             listener.SetActive(true);
