@@ -9,7 +9,6 @@ namespace Cinemachine
     {
         public int Priority = 10;
         public Transform LookAt;
-        public Transform Follow;
     }
 
     [System.Serializable]
@@ -29,7 +28,6 @@ namespace Cinemachine
     public class CinemachineFreeLook : MonoBehaviour
     {
         public AxisState m_YAxis = new AxisState { Value = 0.5f, m_MaxSpeed = 2f };
-        public AxisState m_XAxis = new AxisState { m_MaxSpeed = 300f };
 
         void Update()
         {

@@ -12,7 +12,6 @@ namespace UnityEngine.InputSystem
     public class InputAction
     {
         object _value;
-        bool _enabled = true;
         int _performedFrame = -1;
 
         public string name { get; }
@@ -25,9 +24,7 @@ namespace UnityEngine.InputSystem
 
         public InputAction(string name = null) { this.name = name; }
 
-        public bool enabled => _enabled && (actionMap == null || actionMap.enabled);
-        public void Enable() => _enabled = true;
-        public void Disable() => _enabled = false;
+        public bool enabled => actionMap == null || actionMap.enabled;
 
         public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(_value);
 
@@ -108,7 +105,6 @@ namespace UnityEngine.InputSystem
             return a;
         }
 
-        public InputAction FindAction(string actionName) => actions.FirstOrDefault(a => a.name == actionName);
         public void Enable() => enabled = true;
         public void Disable() => enabled = false;
         public override string ToString() => name;

@@ -36,10 +36,7 @@ namespace UnityEngine.UIElements
         public VisualElement focusedElement { get; internal set; }
     }
 
-    public abstract class EventBase
-    {
-        public VisualElement target { get; internal set; }
-    }
+    public abstract class EventBase { }
 
     public class TransitionEndEvent : EventBase
     {
@@ -82,10 +79,8 @@ namespace UnityEngine.UIElements
         }
 
         public void AddToClassList(string className) => _classes.Add(className);
-        public void RemoveFromClassList(string className) => _classes.Remove(className);
         public bool ClassListContains(string className) => _classes.Contains(className);
         public void ToggleInClassList(string className) => EnableInClassList(className, !_classes.Contains(className));
-        public IEnumerable<string> GetClasses() => _classes;
 
         public void EnableInClassList(string className, bool enable)
         {
@@ -113,7 +108,6 @@ namespace UnityEngine.UIElements
         /// <summary>Host hook: delivers an event to this element's callbacks.</summary>
         public void SendEvent(EventBase e)
         {
-            e.target = this;
             foreach (var (type, callback) in _callbacks.ToList())
                 if (type.IsInstanceOfType(e)) callback.DynamicInvoke(e);
         }

@@ -4,11 +4,10 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f;
-        public float stoppingDistance;
         public bool isStopped;
         public Vector3 destination { get; private set; }
         public Vector3 pathEndPosition { get; private set; }
-        public bool hasPath { get; private set; }
+        bool hasPath;
 
         public bool SetDestination(Vector3 target)
         {

@@ -23,7 +23,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
     }
 
@@ -129,7 +128,6 @@ namespace UnityEngine
     {
         internal string stateName;
         public float speed => 1f;
-        public bool IsName(string name) => stateName == name;
     }
 
     public class Animator : Behaviour
@@ -163,8 +161,7 @@ namespace UnityEngine
 
     public class Texture2D : Object
     {
-        public int width, height;
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
     }
 
     public class Sprite : Object

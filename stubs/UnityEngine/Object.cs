@@ -66,8 +66,6 @@ namespace UnityEngine
         public int layer;
         public GameObject gameObject => this;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -108,7 +106,6 @@ namespace UnityEngine
         public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public bool CompareTag(string t) => tag == t;
 
         static IEnumerable<GameObject> Active() => StandIn.LiveObjects().Where(g => g.activeInHierarchy);
         public static GameObject Find(string name) => Active().FirstOrDefault(g => g.name == name);
@@ -128,8 +125,6 @@ namespace UnityEngine
         internal void Attach(GameObject go) => _gameObject = go;
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-        public bool CompareTag(string t) => tag == t;
     }
 
     public class Behaviour : Component
@@ -168,16 +163,11 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(string methodName) => StandIn.StopRoutines(this, methodName);
-        public void StopCoroutine(IEnumerator routine) => StandIn.StopRoutine(routine);
-        public void StopAllCoroutines() => StandIn.StopRoutines(this, null);
 
         public void InvokeRepeating(string methodName, float time, float repeatRate) =>
             StandIn.AddInvoke(this, methodName, time, repeatRate);
 
-        public void Invoke(string methodName, float time) => StandIn.AddInvoke(this, methodName, time, -1);
-
         public void CancelInvoke(string methodName) => StandIn.CancelInvokes(this, methodName);
-        public void CancelInvoke() => StandIn.CancelInvokes(this, null);
     }
 
     public class ScriptableObject : Object
@@ -201,9 +191,7 @@ namespace UnityEngine
         internal int resumeFrame;
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }

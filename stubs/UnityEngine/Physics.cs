@@ -27,7 +27,6 @@ namespace UnityEngine
         public bool enabled = true;
         public bool isTrigger;
         public abstract Bounds bounds { get; }
-        public Rigidbody attachedRigidbody => GetComponent<Rigidbody>();
         internal bool Live => enabled && !destroyed && gameObject.activeInHierarchy;
     }
 
@@ -49,8 +48,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public GameObject gameObject => collider.gameObject;
     }
 
     public class CharacterController : Collider
@@ -77,7 +74,7 @@ namespace UnityEngine
                 if (!me.Intersects(b) || me.center.y < b.max.y || motion.y > 0) continue;
                 transform.position += new Vector3(0, b.max.y - me.min.y, 0);
                 isGrounded = true;
-                var hit = new ControllerColliderHit { collider = ground, normal = Vector3.up, point = new Vector3(transform.position.x, b.max.y, transform.position.z) };
+                var hit = new ControllerColliderHit { collider = ground, normal = Vector3.up };
                 StandIn.SendToObject(gameObject, "OnControllerColliderHit", hit);
             }
             velocity = Time.deltaTime > 0 ? (transform.position - start) / Time.deltaTime : Vector3.zero;

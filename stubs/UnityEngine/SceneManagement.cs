@@ -21,14 +21,10 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public int buildIndex => data?.buildIndex ?? -1;
         public bool isLoaded => data != null && data.isLoaded;
-        public bool IsValid() => data != null;
     }
 
-    public class AsyncOperation
-    {
-        public bool isDone => true;
-        public float progress => 1f;
-    }
+    /// <summary>Loads and unloads finish at once.</summary>
+    public class AsyncOperation { }
 
     public static class SceneUtility
     {
@@ -63,7 +59,6 @@ namespace UnityEngine.SceneManagement
 
         internal static void MoveToDontDestroy(GameObject root) => root.scene = _dontDestroy;
 
-        public static int sceneCount => _loaded.Count;
         public static Scene GetActiveScene() => new Scene { data = _active };
         public static Scene GetSceneByName(string name) => new Scene { data = _loaded.FirstOrDefault(s => s.name == name) };
 

@@ -318,8 +318,6 @@ namespace UnityEngine
         internal static void StopRoutines(MonoBehaviour owner, string name) =>
             _routines.RemoveAll(c => c.owner == (object)owner && (name == null || c.methodName == name));
 
-        internal static void StopRoutine(IEnumerator routine) => _routines.RemoveAll(c => c.routine == routine);
-
         internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float rate) =>
             _invokes.Add((owner, method, Time.now + delay, rate));
 
@@ -333,8 +331,7 @@ namespace UnityEngine
                 var inv = _invokes[i];
                 if (inv.owner.destroyed) { _invokes.RemoveAt(i--); continue; }
                 if (Time.now + 1e-6 < inv.at || !inv.owner.isActiveAndEnabled) continue;
-                if (inv.rate < 0) _invokes.RemoveAt(i--);
-                else _invokes[i] = (inv.owner, inv.method, inv.at + inv.rate, inv.rate);
+                _invokes[i] = (inv.owner, inv.method, inv.at + inv.rate, inv.rate);
                 Send(inv.owner, inv.method);
             }
         }

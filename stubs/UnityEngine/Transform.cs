@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public Vector3 localPosition = Vector3.zero;
         public Quaternion localRotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
 
         public Transform parent
         {
@@ -32,7 +31,6 @@ namespace UnityEngine
         }
 
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
         public Vector3 position
@@ -51,8 +49,6 @@ namespace UnityEngine
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public void LookAt(Vector3 worldPosition)
         {
@@ -61,8 +57,6 @@ namespace UnityEngine
         }
 
         public void LookAt(Transform target) => LookAt(target.position);
-
-        public Vector3 TransformPoint(Vector3 local) => position + rotation * local;
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }

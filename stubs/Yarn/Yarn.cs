@@ -62,9 +62,7 @@ namespace Yarn.Unity
 
         public void AddCommandHandler(string commandName, Action handler) => Register(_commands, commandName, handler);
         public void AddCommandHandler<T1>(string commandName, Action<T1> handler) => Register(_commands, commandName, handler);
-        public void AddCommandHandler<T1, T2>(string commandName, Action<T1, T2> handler) => Register(_commands, commandName, handler);
         public void AddFunction<TResult>(string name, Func<TResult> implementation) => Register(_functions, name, implementation);
-        public void AddFunction<T1, TResult>(string name, Func<T1, TResult> implementation) => Register(_functions, name, implementation);
 
         static void Register(Dictionary<string, Delegate> table, string name, Delegate d)
         {
