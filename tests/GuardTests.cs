@@ -33,7 +33,7 @@ public class GuardTests
     }
 
     [Fact]
-    public void SequenceAdvancesOnSuccessWrapsAfterItsLastChildAndLeafWithoutMethodFails()
+    public void SequenceAdvancesOnSuccessWrapsAfterItsLastChildLeafWithoutMethodFailsAndTreePrints()
     {
         Node.Status second = Node.Status.RUNNING;
         var sequence = new Sequence("Chase");
@@ -53,6 +53,7 @@ public class GuardTests
         Assert.Equal(0, sequence.currentChild);
 
         Assert.Equal(Node.Status.FAILURE, new Leaf().Process());
+        Assert.EndsWith("Tree\n-Chase\n--First\n--Second\n", Host.Capture(tree.PrintTree).Replace("\r", "").TrimEnd('\n') + "\n");
     }
 
     [Fact]
