@@ -102,16 +102,8 @@ public class GuardTests
 
     static (AIBaseTree tree, RichAI ai, Animator animator, GameObject body) Guard(Vector3 position)
     {
-        var guard = Host.Make("Guard", position);
-        var ai = guard.AddComponent<RichAI>();
+        var (guard, ai, animator, body) = Host.GuardRig(position);
         ai.maxSpeed = 5f;
-        var body = Host.Make("Body", position, parent: guard.transform);
-        body.AddComponent<Rigidbody>().isKinematic = true;
-        var model = Host.Make("Model", position, parent: body.transform);
-        var animator = model.AddComponent<Animator>();
-        model.SetActive(true);
-        body.SetActive(true);
-        Host.Make("Spawn", position, parent: guard.transform).SetActive(true);
         Host.Cone(guard.transform);
         var tree = Host.Add<AIBaseTree>(guard, ("player", GameObject.Find("PlayerComponents")), ("distanceThreshold", 2f));
         guard.SetActive(true);

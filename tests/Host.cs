@@ -100,6 +100,24 @@ static class Host
         return cone;
     }
 
+    /// <summary>
+    /// An inactive guard as the level holds it: RichAI, child 0 the body (kinematic Rigidbody, its child 0 the
+    /// Animator), child 1 the spawn marker.
+    /// </summary>
+    public static (GameObject guard, Pathfinding.RichAI ai, Animator animator, GameObject body) GuardRig(Vector3 position, string tag = "Untagged")
+    {
+        var guard = Make("Guard", position, tag);
+        var ai = guard.AddComponent<Pathfinding.RichAI>();
+        var body = Make("Body", position, parent: guard.transform);
+        body.AddComponent<Rigidbody>().isKinematic = true;
+        var model = Make("Model", position, parent: body.transform);
+        var animator = model.AddComponent<Animator>();
+        model.SetActive(true);
+        body.SetActive(true);
+        Make("Spawn", position, parent: guard.transform).SetActive(true);
+        return (guard, ai, animator, body);
+    }
+
     /// <summary>A player moved by PlayerMovement, seen from a camera turned by the given yaw.</summary>
     public static GameObject WalkingPlayer(Vector3 position, float speed, InputActionReference move, float cameraYaw = 0)
     {

@@ -22,17 +22,9 @@ public class KiwiTests
     }
 
     /// <summary>A guard as the level holds it: body with animator, spawn marker, muzzle, view cone.</summary>
-    static (GameObject guard, RichAI ai, Animator animator, GameObject cone) Guard(KiwiNode root, Vector3 position, string tag = "AIMelee", GameObject projectile = null)
+    static (GameObject guard, RichAI ai, Animator animator, GameObject cone) Guard(KiwiNode root, Vector3 position, string tag = "AIMelee")
     {
-        var guard = Host.Make("Guard", position, tag);
-        var ai = guard.AddComponent<RichAI>();
-        var body = Host.Make("Body", position, parent: guard.transform);
-        body.AddComponent<Rigidbody>().isKinematic = true;
-        var model = Host.Make("Model", position, parent: body.transform);
-        var animator = model.AddComponent<Animator>();
-        model.SetActive(true);
-        body.SetActive(true);
-        Host.Make("Spawn", position, parent: guard.transform).SetActive(true);
+        var (guard, ai, animator, _) = Host.GuardRig(position, tag);
         Host.Make("Muzzle", position + Vector3.up, parent: guard.transform).SetActive(true);
         var cone = Host.Cone(guard.transform);
         Host.Add<BehaviourTreeRunner>(guard, ("root", root));
