@@ -56,36 +56,33 @@ namespace TheKiwiCoder
         public List<Node> children = new List<Node>();
         protected int current;
 
+        /// <summary>The child result that moves on to the next child; any other result ends the run.</summary>
+        protected abstract State MovesOn { get; }
+
         protected override void OnStart() => current = 0;
         protected override void OnStop() { }
+
+        protected override State OnUpdate()
+        {
+            for (; current < children.Count; current++)
+            {
+                var s = children[current].Update();
+                if (s != MovesOn) return s;
+            }
+            return MovesOn;
+        }
     }
 
     /// <summary>Runs its children in order; fails at the first failure, succeeds after the last success.</summary>
     public class Sequencer : CompositeNode
     {
-        protected override State OnUpdate()
-        {
-            for (; current < children.Count; current++)
-            {
-                var s = children[current].Update();
-                if (s != State.Success) return s;
-            }
-            return State.Success;
-        }
+        protected override State MovesOn => State.Success;
     }
 
     /// <summary>Tries its children in order; succeeds at the first success, fails after the last failure.</summary>
     public class Selector : CompositeNode
     {
-        protected override State OnUpdate()
-        {
-            for (; current < children.Count; current++)
-            {
-                var s = children[current].Update();
-                if (s != State.Failure) return s;
-            }
-            return State.Failure;
-        }
+        protected override State MovesOn => State.Failure;
     }
 
     public class BehaviourTreeRunner : MonoBehaviour

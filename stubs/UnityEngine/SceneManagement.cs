@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
     internal class SceneData
     {
         public string name;
-        public int buildIndex = -1;
         public bool isLoaded = true;
     }
 
@@ -19,7 +18,6 @@ namespace UnityEngine.SceneManagement
     {
         internal SceneData data;
         public string name => data?.name;
-        public int buildIndex => data?.buildIndex ?? -1;
         public bool isLoaded => data != null && data.isLoaded;
     }
 
@@ -73,8 +71,7 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
-            int index = StandIn.BuildScenes.FindIndex(p => NameOf(p) == sceneName || p == sceneName);
-            Load(sceneName, index, mode);
+            Load(sceneName, mode);
         }
 
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
@@ -84,7 +81,7 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError("Cannot load scene: invalid build index " + sceneBuildIndex);
                 return;
             }
-            Load(NameOf(StandIn.BuildScenes[sceneBuildIndex]), sceneBuildIndex, mode);
+            Load(NameOf(StandIn.BuildScenes[sceneBuildIndex]), mode);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
@@ -114,11 +111,11 @@ namespace UnityEngine.SceneManagement
             if (_active == s) _active = _loaded.FirstOrDefault();
         }
 
-        static void Load(string name, int buildIndex, LoadSceneMode mode)
+        static void Load(string name, LoadSceneMode mode)
         {
             if (mode == LoadSceneMode.Single)
                 foreach (var s in _loaded.ToList()) Unload(s);
-            var scene = new SceneData { name = name, buildIndex = buildIndex };
+            var scene = new SceneData { name = name };
             _loaded.Add(scene);
             var previous = _active;
             _active = scene;

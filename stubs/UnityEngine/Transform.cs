@@ -1,11 +1,10 @@
 // Stand-in for Unity's Transform and RectTransform: a hierarchy with local and world position and
 // rotation (no scale).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         Transform _parent;
         internal readonly List<Transform> children = new List<Transform>();
@@ -57,8 +56,6 @@ namespace UnityEngine
         }
 
         public void LookAt(Transform target) => LookAt(target.position);
-
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 
     public class RectTransform : Transform { }

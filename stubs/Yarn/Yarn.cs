@@ -90,7 +90,7 @@ namespace Yarn.Unity
             _next = 0;
         }
 
-        public void Stop()
+        void Stop()
         {
             if (!IsDialogueRunning) return;
             _lines = null;
