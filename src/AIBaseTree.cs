@@ -336,6 +336,8 @@ public class AIBaseTree : MonoBehaviour
         if (!playerSighted)
         {
             state = ActionState.IDLE;
+            searchComplete = false;
+            returnedToPatrol = false;
             lastKnownPosition = target.position;
             npcAnimator.SetBool("isPatrolling", false);
             npcAnimator.SetBool("isChasing", false);
@@ -423,7 +425,7 @@ public class AIBaseTree : MonoBehaviour
         }
         
 
-        // searchComplete is consumed once and cleared, so the next search runs in full.
+        // searchComplete is cleared when Chasing records a loss, so the next search runs in full.
         if(searchComplete && state == ActionState.IDLE)
         {
             searchComplete = false;
@@ -561,6 +563,7 @@ public class AIBaseTree : MonoBehaviour
         {
             Debug.Log("I have returned to my position");
             returnedToPatrol = true;
+            state = ActionState.IDLE;
             return Node.Status.SUCCESS;
         }
 

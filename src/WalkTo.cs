@@ -4,8 +4,8 @@ using TheKiwiCoder;
 using UnityEngine;
 
 /// <summary>
-/// Walks to the gather point from TriggerDetection and returns Success when the previous
-/// destination lies within distanceThreshold.
+/// Walks to the gather point from TriggerDetection and returns Success when that point lies
+/// within distanceThreshold.
 /// </summary>
 [System.Serializable]
 public class WalkTo : ActionNode
@@ -36,7 +36,7 @@ public class WalkTo : ActionNode
         // If placeToGather was null and no event fired, this throws.
         target = gatherPoint.transform;
         context.ai.maxSpeed = 2f;
-        float distanceToDestination = Vector3.Distance(context.ai.destination, context.gameObject.transform.GetChild(0).gameObject.transform.position);
+        float distanceToDestination = Vector3.Distance(target.position, context.gameObject.transform.GetChild(0).gameObject.transform.position);
 
         if (target != null && context.ai != null)
         {

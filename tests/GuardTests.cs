@@ -137,7 +137,7 @@ public class GuardTests
     }
 
     [Fact]
-    public void GuardChasesAttacksSearchesTheLastKnownPositionAndReturnsToSpawn()
+    public void GuardChasesAttacksSearchesTheLastKnownPositionAndReturnsToSpawnEachTimeItLosesThePlayerThenBarksAgain()
     {
         StandIn.Reset();
         var player = Host.PlayerUnderComponents(new Vector3(0, 1, 10));
@@ -152,20 +152,32 @@ public class GuardTests
         Assert.Equal(stopped, ai.position);
         Assert.True(Vector3.Angle(body.transform.forward, player.transform.position - body.transform.position) < 1f);
 
-        var lastKnown = new Vector3(0, 1, 30);
-        player.transform.position = lastKnown;
-        StandIn.Run(1f);
-        Assert.Equal("CheckLastKnownPosition", animator.currentState);
-        player.transform.position = new Vector3(500, 1, 500);
-        for (int frame = 0; frame < 500 && animator.currentState != "Search Area"; frame++) StandIn.Step();
-        Assert.True(Vector3.Distance(ai.position, lastKnown) < 2f);
+        for (int loss = 0; loss < 2; loss++)
+        {
+            if (loss == 1)
+            {
+                player.transform.position = ai.position + new Vector3(0, 1, 5);
+                for (int frame = 0; frame < 500 && animator.currentState != "Attack Enemy"; frame++) StandIn.Step();
+            }
+            var lastKnown = player.transform.position + new Vector3(0, 0, 20);
+            player.transform.position = lastKnown;
+            StandIn.Run(1f);
+            Assert.Equal("CheckLastKnownPosition", animator.currentState);
+            player.transform.position = new Vector3(500, 1, 500);
+            for (int frame = 0; frame < 500 && animator.currentState != "Search Area"; frame++) StandIn.Step();
+            Assert.True(Vector3.Distance(ai.position, lastKnown) < 2f);
 
-        StandIn.Run(9.8f);
-        Assert.Equal("Search Area", animator.currentState);
-        StandIn.Run(1f);
-        Assert.Equal("ReturnToPatrol", animator.currentState);
-        for (int frame = 0; frame < 1000 && !(bool)Host.Get(tree, "returnedToPatrol"); frame++) StandIn.Step();
-        Assert.Equal(tree.spawnPoint, ai.position);
+            StandIn.Run(9.8f);
+            Assert.Equal("Search Area", animator.currentState);
+            StandIn.Run(1f);
+            Assert.Equal("ReturnToPatrol", animator.currentState);
+            for (int frame = 0; frame < 1000 && !(bool)Host.Get(tree, "returnedToPatrol"); frame++) StandIn.Step();
+            Assert.Equal(tree.spawnPoint, ai.position);
+
+            tree.barkStartNode = null;
+            StandIn.Run(15f);
+            Assert.NotNull(tree.barkStartNode);
+        }
     }
 
     [Fact]

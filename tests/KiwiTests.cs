@@ -204,23 +204,10 @@ public class KiwiTests
         Assert.Equal(KiwiNode.State.Success, follow.state);
         Assert.Equal(gatherPoint, TriggerDetection.placeToGather);
         Assert.Equal(KiwiNode.State.Success, walk.state);
+        Assert.True(Vector3.Distance(ai.position, gatherPoint.transform.position) < 0.5f);
         float gatherStart = Time.time;
         for (int frame = 0; frame < 500 && gather.state != KiwiNode.State.Success; frame++) StandIn.Step();
         Assert.InRange(Time.time - gatherStart, 4.9f, 5.1f);
-    }
-
-    [Fact]
-    public void WalkToReachesTheGatherPoint()
-    {
-        StandIn.Reset();
-        var gatherPoint = Host.Make("Gather Point", new Vector3(10, 0, 0), "Gather Point");
-        gatherPoint.SetActive(true);
-        TriggerDetection.placeToGather = gatherPoint;
-        var walk = Node<WalkTo>(("distanceThreshold", 0.5f));
-        var (_, ai) = Companion(walk, Vector3.zero);
-        for (int frame = 0; frame < 500 && walk.state != KiwiNode.State.Success; frame++) StandIn.Step();
-        Assert.Equal(KiwiNode.State.Success, walk.state);
-        Assert.True(Vector3.Distance(ai.position, gatherPoint.transform.position) < 0.5f);
     }
 
     [Fact]
