@@ -19,8 +19,8 @@ public class PlayerMovement : MonoBehaviour
     public float rotationSpeed;
 
     /// <summary>
-    /// Static, so one flag pauses every player instance. Only Update checks it; FixedUpdate keeps
-    /// applying the last skewed input and gravity.
+    /// Static, so one flag pauses every player instance. Only Update checks it; while it is set the
+    /// input is cleared, so FixedUpdate applies gravity alone.
     /// </summary>
     public static bool inConversation;
     private CharacterController cc;
@@ -67,6 +67,10 @@ public class PlayerMovement : MonoBehaviour
 
             // And rotate.
             LookRotate();
+        }
+        else
+        {
+            _input = Vector3.zero;
         }
     }
 

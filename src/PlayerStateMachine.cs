@@ -220,6 +220,12 @@ public class PlayerStateMachine : MonoBehaviour
                 HandleRotation();
             }
         }
+        else
+        {
+            // a conversation stops the horizontal movement; gravity stays
+            MovementToApply.x = 0;
+            MovementToApply.z = 0;
+        }
 
         // R&D Reference: Unity Animation Package, Robot Kyle
         // https://docs.unity3d.com/Packages/com.unity.animation@1.0/manual/index.html

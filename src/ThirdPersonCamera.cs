@@ -52,10 +52,7 @@ public class ThirdPersonCamera : MonoBehaviour
         yAngleInput = ClampAngle(currentRotationInput.y, minTiltAngle, maxTiltAngle);
         Quaternion rotation = Quaternion.Euler(yAngleInput, xAngle, 0); // Vector3 -> (eulerAngle, xAngle, 0)
 
-        // Subtracting the negated target height adds cameraTarget.y again, so the camera height
-        // includes the target's y twice.
-        Vector3 pos = cameraTarget.position - (rotation * Vector3.forward * currentDistance +
-            new Vector3(0, -cameraTarget.position.y, 0));
+        Vector3 pos = cameraTarget.position - rotation * Vector3.forward * currentDistance;
 
         // apply changes to the transform
         transform.rotation = rotation;

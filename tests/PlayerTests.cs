@@ -164,7 +164,7 @@ public class PlayerTests
 
         var runner = Host.Make("Dialogue Runner");
         var project = ScriptableObject.CreateInstance<YarnProject>();
-        project.AddSource("title: Chat\n---\nHello there.\nTake care.\n===\n");
+        project.AddSource("title: Chat\n---\nHello there.\nNice day.\nQuiet here.\nStay safe.\nTake care.\n===\n");
         Host.Add<DialogueRunner>(runner, ("yarnProject", project));
         runner.SetActive(true);
 
@@ -177,14 +177,18 @@ public class PlayerTests
         npc.SetActive(true);
         StandIn.Run(0.1f);
 
+        r.move.action.Perform(new Vector2(0, 1f));
+        StandIn.Run(0.2f);
+        Assert.Equal("Run", r.Sub);
         interact.action.Press();
         StandIn.Step();
         Assert.True(PlayerStateMachine.InConversation);
         Assert.True(PlayerMovement.inConversation);
-        r.move.action.Perform(new Vector2(0, 1f));
         StandIn.Step();
-        Assert.Equal("Idle", r.Sub);
-        Assert.Equal(0f, r.Pos.z, 2);
+        var talkStart = r.Pos;
+        StandIn.Run(0.06f);
+        Assert.True(PlayerStateMachine.InConversation);
+        Assert.Equal(talkStart.z, r.Pos.z, 3);
 
         StandIn.Run(0.1f);
         Assert.False(PlayerStateMachine.InConversation);
@@ -238,25 +242,31 @@ public class PlayerTests
     }
 
     [Fact]
-    public void PlayerMovementFallsToGroundMovesCameraRelativeAndPausesInConversation()
+    public void PlayerMovementStandsOnALedgeWalksOffCameraRelativeLandsOnTheGroundAndStopsInConversation()
     {
         StandIn.Reset();
         Host.Ground();
+        var ledge = Host.Make("Ledge", new Vector3(0, 1, 0));
+        Host.Box(ledge, new Vector3(2, 2, 2));
+        ledge.SetActive(true);
         var move = Host.Action("Move");
-        var player = Host.WalkingPlayer(new Vector3(0, 3, 0), 4f, move, cameraYaw: 90);
-        StandIn.Run(1f);
-        Assert.Equal(1f, player.transform.position.y, 2);
+        var player = Host.WalkingPlayer(new Vector3(0, 5, 0), 4f, move, cameraYaw: 90);
+        StandIn.Run(6f);
+        Assert.Equal(3f, player.transform.position.y, 2);
 
-        PlayerMovement.inConversation = true;
         move.action.Perform(new Vector2(0, 1));
-        StandIn.Run(0.5f);
-        Assert.Equal(0f, player.transform.position.x, 2);
-
-        PlayerMovement.inConversation = false;
         StandIn.Run(1f);
         Assert.Equal(4f, player.transform.position.x, 0);
         Assert.Equal(0f, player.transform.position.z, 2);
         Assert.True(Vector3.Angle(player.transform.forward, Vector3.right) < 1f);
+
+        PlayerMovement.inConversation = true;
+        StandIn.Step();
+        var talkStart = player.transform.position;
+        StandIn.Run(2f);
+        Assert.Equal(talkStart.x, player.transform.position.x, 3);
+        Assert.Equal(1f, player.transform.position.y, 2);
+        PlayerMovement.inConversation = false;
     }
 
     [Fact]

@@ -313,9 +313,9 @@ public class WorldTests
     {
         StandIn.Reset();
         var look = Host.Action("Look");
-        var target = Host.Make("Target", new Vector3(2, 0, 2));
+        var target = Host.Make("Target", new Vector3(2, 1.5f, 2));
         target.SetActive(true);
-        var camera = Host.Make("Camera", new Vector3(2, 0, -3));
+        var camera = Host.Make("Camera", new Vector3(2, 1.5f, -3));
         Host.Add<ThirdPersonCamera>(camera, ("cameraTarget", target.transform), ("cameraInput", look));
         camera.SetActive(true);
 

@@ -66,12 +66,16 @@ namespace UnityEngine
         public void Move(Vector3 motion)
         {
             Vector3 start = transform.position;
+            float startBottom = bounds.min.y;
             transform.position = start + motion;
             isGrounded = false;
             foreach (var ground in Physics.Solids().Where(c => c.gameObject != gameObject))
             {
                 Bounds me = bounds, b = ground.bounds;
-                if (!me.Intersects(b) || me.center.y < b.max.y || motion.y > 0) continue;
+                bool footprint = me.min.x <= b.max.x && me.max.x >= b.min.x && me.min.z <= b.max.z && me.max.z >= b.min.z;
+                // Lands on a top the bottom crossed during the move, or one it stands sunk into.
+                bool crossed = startBottom >= b.max.y - 0.01f && me.min.y <= b.max.y;
+                if (!footprint || motion.y > 0 || !(crossed || me.Intersects(b) && me.center.y >= b.max.y)) continue;
                 transform.position += new Vector3(0, b.max.y - me.min.y, 0);
                 isGrounded = true;
                 var hit = new ControllerColliderHit { collider = ground, normal = Vector3.up };
