@@ -53,10 +53,15 @@ public class QuestManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A quest handed out by name becomes available and active at once.
+    /// A quest handed out by name becomes available and active at once; one already available or
+    /// completed is left as it is.
     /// </summary>
     void NewQuest(string questName)
     {
+        if (_availableQuests.ContainsKey(questName) || _completedQuests.ContainsKey(questName))
+        {
+            return;
+        }
         MakeQuestAvailable(questName);
         ActivateQuest(questName);
     }

@@ -91,6 +91,10 @@ public class SceneTransferObj : MonoBehaviour, IDataPersistance
 
     public void SaveData(GameData data)
     {
-        data.lastSceneLoaded = currentScene;
+        // A door that was not used leaves the saved scene alone.
+        if (currentScene != null)
+        {
+            data.lastSceneLoaded = currentScene;
+        }
     }
 }

@@ -106,7 +106,7 @@ public class YarnInteractable : MonoBehaviour
         // missing parent throws at line 356.
         if (this.gameObject.tag == "QuestBox")
         {
-            if (quest.StaticInfo.QuestName == "TestQuest1")
+            if (quest.StaticInfo.QuestName == "testQuest1")
             {
                 conversationStartNode = "TestQuest2";
             }

@@ -109,11 +109,18 @@ public class QuestTests
         StandIn.Run(0.1f);
         Assert.Equal(side, manager.ActiveSideQuests["TTFAFP2"]);
         Assert.Equal(main, manager.ActiveQuest);
+        var log = Host.Capture(() => { runner.StartDialogue("TTFAFPartTwo"); StandIn.Run(0.1f); });
+        Assert.DoesNotContain("Error", log);
+        Assert.Equal(side, manager.AvailableQuests["TTFAFP2"]);
+        Assert.Equal(side, manager.ActiveSideQuests["TTFAFP2"]);
 
         GameEvents.BuildSomething("Raft", 1);
         Assert.Null(manager.ActiveQuest);
         Assert.Equal(main, manager.CompletedQuests["testQuest2"]);
         Assert.False(manager.AvailableQuests.ContainsKey("testQuest2"));
+        runner.StartDialogue("TestQuest2");
+        StandIn.Run(0.1f);
+        Assert.Null(manager.ActiveQuest);
         GameEvents.ReachLocation("Ridge");
         Assert.Equal(side, manager.CompletedQuests["TTFAFP2"]);
         Assert.Empty(manager.ActiveSideQuests);
@@ -144,7 +151,11 @@ public class QuestTests
         var player = Host.PlayerUnderComponents(new Vector3(0, 1, -10));
         var input = Host.Input(out var interact);
         var runner = Host.Runner("Dialogue Runner", extraYarn:
-            "title: Greeting\n---\nFirewatcher: Hello.\n<<set_tag Firewatcher>>\n<<set_tag QuestBox>>\nYou spoke to {check_tag()}.\n===\n");
+            "title: Greeting\n---\nFirewatcher: Hello.\n<<set_tag Firewatcher>>\n<<set_tag QuestBox>>\nYou spoke to {check_tag()}.\n===\n" +
+            "title: Box\n---\n<<assignTestQuest1>>\n===\n");
+        var managerObject = Host.Make("QuestManager");
+        Host.Add<QuestManager>(managerObject, ("_allQuestsInGame", new List<Quest> { NewQuest("testQuest1", true, Goal<GenericBuildGoal>(1, g => g.ThingToBuild = "Raft")) }));
+        managerObject.SetActive(true);
         var firewatcher = Talker("Firewatcher", "Firewatcher", "Greeting", input, interact, new Vector3(0, 1, 0));
         var box = Talker("QuestBox", "QuestBox", "Box", input, interact, new Vector3(20, 1, 0), "QuestBox");
         StandIn.Step();
@@ -170,7 +181,12 @@ public class QuestTests
         Assert.Equal("Gameplay", input.currentActionMap.name);
         Assert.False(firewatcher.yarn.isCurrentConversation || PlayerMovement.inConversation || PlayerStateMachine.InConversation);
 
-        GameEvents.CompleteQuest(NewQuest("TestQuest1", true));
+        player.transform.position = new Vector3(20, 1, 0);
+        StandIn.Step();
+        interact.action.Release();
+        interact.action.Press();
+        StandIn.Run(0.1f);
+        GameEvents.BuildSomething("Raft", 1);
         Assert.Equal("TestQuest2", box.yarn.conversationStartNode);
         GameEvents.CompleteQuest(NewQuest("TTFAFP1", true));
         Assert.Equal("TTFAFPartTwo", firewatcher.yarn.conversationStartNode);

@@ -44,9 +44,6 @@ public class SaveTests
         dpm.getGameData().hasItemsBools["axe"] = true;
         dpm.getGameData().playerPos = new Vector3(1, 2, 3);
         PlayerInformation.numPlayerDeaths = 4;
-        var transfer = Host.Make("Door");
-        Host.Add<SceneTransferObj>(transfer, ("destinationScene", "Forest"), ("InteractInput", Host.Action("Interact")));
-        transfer.SetActive(true);
         dpm.SaveGame();
         Assert.Contains("\"deathCount\": 4", File.ReadAllText(SavePath));
 
@@ -242,7 +239,7 @@ public class SaveTests
     }
 
     [Fact]
-    public void ChangeSceneSwapsScenesAdditivelyAndSceneTransferSavesItsDestination()
+    public void ChangeSceneSwapsScenesAdditivelyAndTheSceneTransferUsedOfTwoSavesItsDestination()
     {
         FreshSaveFolder();
         StandIn.BuildScenes.AddRange(new[] { "Assets/Scenes/Town.unity", "Assets/Scenes/Forest.unity", "Assets/Scenes/Cave.unity" });
@@ -257,10 +254,13 @@ public class SaveTests
         };
         StandIn.SceneContent["Forest"] = () =>
         {
-            var door = Host.Make("CaveDoor", new Vector3(0, 1, 0));
-            Host.Box(door, new Vector3(3, 2, 3), trigger: true);
-            Host.Add<SceneTransferObj>(door, ("destinationScene", "Cave"), ("InteractInput", interact));
-            door.SetActive(true);
+            foreach (var (name, x, destination) in new[] { ("CaveDoor", 0, "Cave"), ("RiverDoor", 50, "River") })
+            {
+                var door = Host.Make(name, new Vector3(x, 1, 0));
+                Host.Box(door, new Vector3(3, 2, 3), trigger: true);
+                Host.Add<SceneTransferObj>(door, ("destinationScene", destination), ("InteractInput", interact));
+                door.SetActive(true);
+            }
         };
         var loader = Host.Make("SceneLoader");
         loader.AddComponent<SceneLoaderManager>();
