@@ -84,7 +84,8 @@ public static class GameEvents
     }
 
     /// <summary>
-    /// FireTimer listens for this to start thickening the fog.
+    /// FireTimer listens for this to start thickening the fog, and PlayerOxeygenManager to start
+    /// lowering the oxygen.
     /// </summary>
     public delegate void FireNotification();
     public static event FireNotification FireStarted;

@@ -14,6 +14,10 @@ public class QuatelixVariableStorage : VariableStorageBehaviour
     /// outlive any single storage object.
     /// </summary>
     private static Dictionary<string, variableInfo> yarnVariables = new Dictionary<string, variableInfo>();
+    /// <summary>
+    /// The variables as OnSave last listed them; null until the first save.
+    /// </summary>
+    private List<variableInfo> SavedYarnInformation;
     //assign variables by calling the methods seen below in other scripts
     
 
@@ -99,11 +103,6 @@ public class QuatelixVariableStorage : VariableStorageBehaviour
         // Contains does not validate, so a name without "$" simply reports false.
         return yarnVariables.ContainsKey(variableName);
     }
-
-    /// <summary>
-    /// The variables as OnSave last listed them; null until the first save.
-    /// </summary>
-    private List<variableInfo> SavedYarnInformation;
 
     public void OnSave()
     {

@@ -25,7 +25,7 @@ public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IS
     public void OnAfterDeserialize()
     {
         Clear();
-        for (int i = 0; i < keys.Count && i < values.Count; i++)
+        for (int i = 0; i < keys.Count; i++)
         {
             this[keys[i]] = values[i];
         }

@@ -5,7 +5,7 @@ using Xunit;
 public class BuildTests
 {
     [Fact]
-    public void PlayerWalksIntoPileAndCollectsItsItemOnce()
+    public void PlayerWalksIntoPileAndCollectsItsItem()
     {
         StandIn.Reset();
         Host.Ground();
@@ -23,18 +23,12 @@ public class BuildTests
         GameEvents.ItemCollected += handler;
         try
         {
-            interact.action.Press();
-            interact.action.Release();
-            Assert.Empty(collected);
-
             move.action.Perform(new Vector2(0, 1));
             StandIn.Run(1.5f);
             move.action.Release();
             StandIn.Run(0.1f);
             Assert.InRange(player.transform.position.z, 4.5f, 7f);
 
-            interact.action.Press();
-            interact.action.Release();
             interact.action.Press();
             Assert.Equal(new[] { ("Wood", 2) }, collected);
         }

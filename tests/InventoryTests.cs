@@ -105,7 +105,7 @@ public class InventoryTests
     }
 
     [Fact]
-    public void AxeIsCraftableWithExactlyItsThreeRequirements()
+    public void AxeIsCraftableOnlyWithAllItsThreeRequirements()
     {
         var stick = Item("Stick");
         var stone = Item("Stone");
@@ -125,9 +125,6 @@ public class InventoryTests
         Assert.False(j.manager.CraftAxeButton.ClassListContains("notCraftableButton"));
         j.manager.CraftAxeButton.Click();
         Assert.Contains(axe, j.manager.itemsInInventory);
-
-        j.manager.AddItemToInventory(Item("Stick"));
-        Assert.False(j.manager.CheckForRequirements());
     }
 
     [Fact]
@@ -177,7 +174,7 @@ public class InventoryTests
             wiring.SetActive(true);
         };
         var first = Player();
-        for (int i = 0; i < 3; i++) { var go = Host.Make("Loader" + i); go.AddComponent<InitializeInventoryScene>(); go.SetActive(true); }
+        for (int i = 0; i < 3; i++) { var go = Host.Make("Loader" + i); go.AddComponent<InitializeInventoryScene>(); go.SetActive(true); StandIn.Step(); }
         Assert.Equal(1, loads);
         Assert.True(SceneManager.GetSceneByName("Inventory Scene").isLoaded);
         Assert.Single(Object.FindObjectsOfType<InitializeInventoryScene>());

@@ -162,6 +162,7 @@ public class KiwiTests
     {
         var companion = Host.Make("Companion", position);
         var ai = companion.AddComponent<RichAI>();
+        companion.AddComponent<Rigidbody>().isKinematic = true;
         Host.Make("Body", position, parent: companion.transform).SetActive(true);
         var sensor = Host.Make("GatherSensor", position, parent: companion.transform);
         Host.Box(sensor, Vector3.one, trigger: true);

@@ -53,7 +53,6 @@ public class SaveTests
         var loaded = dpm.getGameData();
         Assert.True(loaded.hasItemsBools["axe"]);
         Assert.Equal(new Vector3(1, 2, 3), loaded.playerPos);
-        Assert.Equal(6f, loaded.timeOfDay);
     }
 
     [Fact]

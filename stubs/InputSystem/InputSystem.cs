@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
+    public enum InputActionPhase { Waiting, Started, Performed, Canceled }
 
     public class InputAction
     {
@@ -67,8 +67,6 @@ namespace UnityEngine.InputSystem
             phase = InputActionPhase.Waiting;
         }
 
-        public override string ToString() => actionMap == null ? name : actionMap.name + "/" + name;
-
         public struct CallbackContext
         {
             public InputAction action { get; }
@@ -82,7 +80,6 @@ namespace UnityEngine.InputSystem
                 _value = action._value;
             }
 
-            public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(_value);

@@ -20,8 +20,6 @@ namespace UnityEngine.UIElements
         public static bool operator ==(StyleBackground a, StyleBackground b) =>
             ReferenceEquals(a.texture, b.texture) && ReferenceEquals(a.sprite, b.sprite);
         public static bool operator !=(StyleBackground a, StyleBackground b) => !(a == b);
-        public override bool Equals(object o) => o is StyleBackground s && this == s;
-        public override int GetHashCode() => HashCode.Combine(texture, sprite);
     }
 
     public interface IStyle

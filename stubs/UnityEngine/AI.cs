@@ -4,7 +4,6 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f;
-        public bool isStopped;
         public Vector3 destination { get; private set; }
         public Vector3 pathEndPosition { get; private set; }
         bool hasPath;
@@ -19,7 +18,7 @@ namespace UnityEngine.AI
 
         void Update()
         {
-            if (!hasPath || isStopped) return;
+            if (!hasPath) return;
             transform.position = Vector3.MoveTowards(transform.position, destination, speed * Time.deltaTime);
         }
     }

@@ -41,8 +41,6 @@ namespace UnityEngine
     /// <summary>Writes public and [SerializeField] fields, as Unity's serializer does.</summary>
     public static class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
-
         public static string ToJson(object obj, bool prettyPrint) =>
             Write(obj).ToJsonString(new JsonSerializerOptions { WriteIndented = prettyPrint });
 

@@ -46,7 +46,6 @@ namespace UnityEngine
 
     public class ControllerColliderHit
     {
-        public Collider collider { get; internal set; }
         public Vector3 normal { get; internal set; }
     }
 
@@ -78,22 +77,17 @@ namespace UnityEngine
                 if (!footprint || motion.y > 0 || !(crossed || me.Intersects(b) && me.center.y >= b.max.y)) continue;
                 transform.position += new Vector3(0, b.max.y - me.min.y, 0);
                 isGrounded = true;
-                var hit = new ControllerColliderHit { collider = ground, normal = Vector3.up };
+                var hit = new ControllerColliderHit { normal = Vector3.up };
                 StandIn.SendToObject(gameObject, "OnControllerColliderHit", hit);
             }
             velocity = Time.deltaTime > 0 ? (transform.position - start) / Time.deltaTime : Vector3.zero;
         }
     }
 
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Impulse }
 
     [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-    }
+    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezeRotationX = 16 }
 
     public class Rigidbody : Component
     {
@@ -107,22 +101,13 @@ namespace UnityEngine
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
-            }
-        }
+        /// <summary>Impulse: the force divided by the mass is added to the velocity at once.</summary>
+        public void AddForce(Vector3 force, ForceMode mode) => velocity += force / mass;
 
         Vector3 Frozen(Vector3 v)
         {
             if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0;
             if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
-            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
             return v;
         }
 

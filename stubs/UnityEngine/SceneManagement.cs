@@ -113,6 +113,11 @@ namespace UnityEngine.SceneManagement
 
         static void Load(string name, LoadSceneMode mode)
         {
+            if (name == null || !StandIn.BuildScenes.Any(p => NameOf(p) == name) && !StandIn.SceneContent.ContainsKey(name))
+            {
+                Debug.LogError("Cannot load scene '" + name + "': it is not in the build");
+                return;
+            }
             if (mode == LoadSceneMode.Single)
                 foreach (var s in _loaded.ToList()) Unload(s);
             var scene = new SceneData { name = name };

@@ -123,7 +123,7 @@ namespace UnityEngine
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    if (a.gameObject != b.gameObject && (a.isTrigger || b.isTrigger) && a.bounds.Intersects(b.bounds))
+                    if (a.gameObject != b.gameObject && (a.isTrigger || b.isTrigger) && (HasBody(a) || HasBody(b)) && a.bounds.Intersects(b.bounds))
                         now.Add((a, b));
                 }
             foreach (var (a, b) in now.Where(p => !_touching.Contains(p)).ToList())
@@ -139,6 +139,14 @@ namespace UnityEngine
             }
             _touching.Clear();
             _touching.UnionWith(now);
+        }
+
+        /// <summary>Unity sends trigger messages only when one of the pair has a Rigidbody or CharacterController on it or a parent.</summary>
+        static bool HasBody(Collider c)
+        {
+            for (var t = c.transform; t != null; t = t.parent)
+                if (t.GetComponent<Rigidbody>() != null || t.GetComponent<CharacterController>() != null) return true;
+            return false;
         }
 
         // ---- messages ----

@@ -54,8 +54,6 @@ namespace UnityEngine
             Vector3 dir = worldPosition - position;
             if (dir.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(dir);
         }
-
-        public void LookAt(Transform target) => LookAt(target.position);
     }
 
     public class RectTransform : Transform { }
