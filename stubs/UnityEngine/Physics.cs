@@ -72,9 +72,9 @@ namespace UnityEngine
             {
                 Bounds me = bounds, b = ground.bounds;
                 bool footprint = me.min.x <= b.max.x && me.max.x >= b.min.x && me.min.z <= b.max.z && me.max.z >= b.min.z;
-                // Lands on a top the bottom crossed during the move, or one it stands sunk into.
-                bool crossed = startBottom >= b.max.y - 0.01f && me.min.y <= b.max.y;
-                if (!footprint || motion.y > 0 || !(crossed || me.Intersects(b) && me.center.y >= b.max.y)) continue;
+                // Lands on a top its bottom reached: crossed during the move, or sunk into with the centre above.
+                bool reached = me.min.y <= b.max.y && (startBottom >= b.max.y - 0.01f || me.center.y >= b.max.y);
+                if (!footprint || !reached || motion.y > 0) continue;
                 transform.position += new Vector3(0, b.max.y - me.min.y, 0);
                 isGrounded = true;
                 var hit = new ControllerColliderHit { normal = Vector3.up };

@@ -123,7 +123,7 @@ namespace UnityEngine
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    if (a.gameObject != b.gameObject && (a.isTrigger || b.isTrigger) && (HasBody(a) || HasBody(b)) && a.bounds.Intersects(b.bounds))
+                    if (a.gameObject != b.gameObject && (a.isTrigger || b.isTrigger) && a.bounds.Intersects(b.bounds) && (HasBody(a) || HasBody(b)))
                         now.Add((a, b));
                 }
             foreach (var (a, b) in now.Where(p => !_touching.Contains(p)).ToList())
