@@ -15,8 +15,7 @@ public class GenericDialogueGoal : QuestGoal
         base.EvaluateGoal();
         if (CurrentAmount >= RequiredAmount)
         {
-            // The goal stops listening once the count is met, but Complete is not called from this
-            // class.
+            // base.EvaluateGoal has completed the goal; it stops listening once the count is met.
             GameEvents.dialogueEnded -= dialogueComplete; // If we met our required amount, unsubscribe from the event
         }
     }

@@ -214,8 +214,8 @@ public class InventoryManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Counts every match of each requirement against every item by FriendlyName, so duplicates add
-    /// up; exactly 3 matches are needed, e.g. three requirements each held once.
+    /// Counts each requirement once when an item with its FriendlyName is held, so extra copies do
+    /// not count; exactly 3 matches are needed, e.g. three requirements each held.
     /// </summary>
     public bool CheckForRequirements()
     {
@@ -227,6 +227,7 @@ public class InventoryManager : MonoBehaviour
                 if (reqitem.FriendlyName == currentitem.FriendlyName)
                 {
                     counter++;
+                    break;
                 }
             }
         }

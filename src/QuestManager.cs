@@ -111,7 +111,7 @@ public class QuestManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Main quests leave the available set on completion; side quests are not removed from it here.
+    /// A completed quest leaves the available set, main and side quests alike.
     /// </summary>
     public void CompleteQuest(string questName)
     {
@@ -134,6 +134,7 @@ public class QuestManager : MonoBehaviour
             // Throws if a side quest with this name was already completed.
             _completedQuests.Add(quest.StaticInfo.QuestName, quest);
             _activeSideQuests.Remove(quest.StaticInfo.QuestName);
+            _availableQuests.Remove(quest.StaticInfo.QuestName);
         }
     }
 

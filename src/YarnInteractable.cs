@@ -39,6 +39,10 @@ public class YarnInteractable : MonoBehaviour
         dsYarn.AddFunction<string>("check_tag", CheckTag);
         checkPlayerNear = this.gameObject.GetComponent<CheckPlayerNear>();
         variableStorage = FindObjectOfType<InMemoryVariableStorage>();
+    }
+
+    void OnEnable()
+    {
         GameEvents.AQuestWasCompleted += CheckQuestProgress;
     }
 
@@ -63,6 +67,12 @@ public class YarnInteractable : MonoBehaviour
         if (checkPlayerNear.playerNear && interactable && interactInput.action.WasPerformedThisFrame())
         {
             StartConversation();
+        }
+
+        // keeps turning the npc towards the player for the length of the talk
+        if (isCurrentConversation)
+        {
+            rotateTowards(playerModel.position);
         }
 
     }
@@ -184,8 +194,6 @@ public class YarnInteractable : MonoBehaviour
 
     void OnDisable()
     {
-        // The unsubscribe is in OnDisable while the subscribe is in Awake, so an object that is
-        // enabled again no longer receives quest events.
         GameEvents.AQuestWasCompleted -= CheckQuestProgress;
     }
 }

@@ -114,6 +114,7 @@ public class InventoryTests
         var j = Build(new[] { stick, stone, rope }, axe);
         j.manager.AddItemToInventory(stick);
         j.manager.AddItemToInventory(stone);
+        j.manager.AddItemToInventory(Item("Stick"));
         Assert.False(j.manager.CheckForRequirements());
         j.manager.CraftAxeButton.Click();
         Assert.DoesNotContain(axe, j.manager.itemsInInventory);

@@ -164,11 +164,12 @@ public class PlayerTests
 
         var runner = Host.Make("Dialogue Runner");
         var project = ScriptableObject.CreateInstance<YarnProject>();
-        project.AddSource("title: Chat\n---\nHello there.\nNice day.\nQuiet here.\nStay safe.\nTake care.\n===\n");
+        project.AddSource("title: Chat\n---\n" + string.Concat(System.Linq.Enumerable.Repeat("Hello there.\n", 150)) + "===\n");
         Host.Add<DialogueRunner>(runner, ("yarnProject", project));
         runner.SetActive(true);
 
         var npc = Host.Make("Npc", new Vector3(0, 1, 1.5f));
+        npc.AddComponent<Pathfinding.RichAI>();
         var talk = Host.Make("Talk", new Vector3(0, 1, 1.5f), parent: npc.transform);
         Host.Box(talk, new Vector3(3, 2, 3), trigger: true);
         talk.AddComponent<CheckPlayerNear>();
@@ -190,9 +191,10 @@ public class PlayerTests
         Assert.True(PlayerStateMachine.InConversation);
         Assert.Equal(talkStart.z, r.Pos.z, 3);
 
-        StandIn.Run(0.1f);
+        StandIn.Run(3f);
         Assert.False(PlayerStateMachine.InConversation);
         Assert.Equal("Gameplay", input.currentActionMap.name);
+        Assert.True(Vector3.Angle(npc.transform.forward, r.Pos - npc.transform.position) < 5f);
         StandIn.Run(0.1f);
         Assert.Equal("Run", r.Sub);
     }

@@ -124,6 +124,9 @@ public class QuestTests
         GameEvents.ReachLocation("Ridge");
         Assert.Equal(side, manager.CompletedQuests["TTFAFP2"]);
         Assert.Empty(manager.ActiveSideQuests);
+        manager.ActivateQuest("TTFAFP2");
+        GameEvents.ReachLocation("Ridge");
+        Assert.Empty(manager.ActiveSideQuests);
     }
 
     class Npc
