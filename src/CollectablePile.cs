@@ -48,7 +48,12 @@ public class CollectablePile : Interactable
         }
 
         // Every pile subscribes to the same shared action, so each press reaches all piles.
-        InteractInput.action.performed += ctx => GiveItems(ctx);
+        InteractInput.action.performed += GiveItems;
+    }
+
+    private void OnDestroy()
+    {
+        InteractInput.action.performed -= GiveItems;
     }
     /// <summary>
     /// _playerNear gates the press to piles the player stands at, and _hasItems makes it one-shot.

@@ -41,9 +41,10 @@ public class FireSpread : MonoBehaviour
                 if(fs.fireStarted)
                 {
                     timerStarted = true;
-                    // The delay grows with the neighbour's distance: one burning 8 units away
-                    // gives 5 + 8 = 13 seconds.
+                    // The delay grows with the first burning neighbour's distance: one burning 8
+                    // units away gives 5 + 8 = 13 seconds.
                     spreadTimer += dist;
+                    break;
                 }
             }
         }

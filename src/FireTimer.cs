@@ -26,6 +26,10 @@ public class FireTimer : MonoBehaviour
         _fogProfile.TryGet<Fog>(out _fog);
         _fog.meanFreePath.value = _maximumAttenuation;
         _attenuationDifference = _maximumAttenuation - _minimumAttenuation;
+    }
+
+    private void OnEnable()
+    {
         GameEvents.FireStarted += FireStartedToggle;
     }
 

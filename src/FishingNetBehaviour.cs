@@ -114,6 +114,7 @@ public class FishingNetBehaviour : MonoBehaviour
         if(other.tag == "Player" && _newThrown != false)
         {
             _rb.useGravity = false;
+            _rb.velocity = Vector3.zero;
             _collider.enabled = false;
             gameObject.transform.parent = _transformParent.transform;
             gameObject.transform.localPosition = _startingLocalPosition;

@@ -199,6 +199,8 @@ public class MainMenuUIController : MonoBehaviour, IDataPersistance
 
         if (resetAnim == true)
         {
+            // a frame later, so the change above is styled with the reset class on
+            yield return null;
             container.ToggleInClassList(RESET_ANIM);
         }
     }

@@ -38,13 +38,16 @@ public class SceneLoaderManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs for every scene load, including the inventory scene, and always activates newScene by
-    /// name.
+    /// Runs for every scene load, including the inventory scene, and activates newScene by name
+    /// whenever it is loaded.
     /// </summary>
     void ActivateScene(Scene scene, LoadSceneMode mode)
     {
         Debug.Log("THE FUCKING ACTIVE SCENE SHOULD BE GODDAMN: " + newScene);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName(newScene));
+        if (SceneManager.GetSceneByName(newScene).isLoaded)
+        {
+            SceneManager.SetActiveScene(SceneManager.GetSceneByName(newScene));
+        }
     }
 
     private void OnDisable()

@@ -268,6 +268,15 @@ public class WorldTests
         StandIn.Step();
         Assert.Equal(hand.transform, net.transform.parent);
         Assert.Equal(Vector3.zero, net.transform.localPosition);
+
+        tool.action.Press();
+        StandIn.Step();
+        tool.action.Release();
+        StandIn.Run(0.2f);
+        player.transform.position = net.transform.position;
+        StandIn.Run(0.5f);
+        Assert.Equal(hand.transform, net.transform.parent);
+        Assert.Equal(Vector3.zero, net.transform.localPosition);
     }
 
     [Fact]

@@ -60,8 +60,10 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene { data = _active };
         public static Scene GetSceneByName(string name) => new Scene { data = _loaded.FirstOrDefault(s => s.name == name) };
 
+        /// <summary>An invalid scene, such as one GetSceneByName did not find, throws.</summary>
         public static bool SetActiveScene(Scene scene)
         {
+            if (scene.data == null) throw new System.ArgumentException("SetActiveScene: invalid scene");
             if (!scene.isLoaded) return false;
             _active = scene.data;
             return true;
