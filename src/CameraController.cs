@@ -34,6 +34,17 @@ public class CameraController : MonoBehaviour
         CameraInputReference.action.performed += OnCameraInput;
     }
 
+    private void OnDestroy()
+    {
+        MovementInputReference.action.started -= OnMovementInput;
+        MovementInputReference.action.canceled -= OnMovementInput;
+        MovementInputReference.action.performed -= OnMovementInput;
+
+        CameraInputReference.action.started -= OnCameraInput;
+        CameraInputReference.action.canceled -= OnCameraInput;
+        CameraInputReference.action.performed -= OnCameraInput;
+    }
+
     private void Update()
     {
         // R&D Reference: Smooth return PlayerView, Official Cinemachine

@@ -132,9 +132,9 @@ public abstract class PlayerBaseState
 
         if (_ctx.CC.isGrounded)
         {
-            // Adds to y every grounded frame rather than assigning it, so the value accumulates
-            // while grounded.
-            _ctx.MovementToApply.y += _ctx.GroundedGravity;
+            // A jump's upward speed is kept; any downward speed is replaced, so it does not build up
+            // while grounded and walking off an edge starts the fall from rest.
+            _ctx.MovementToApply.y = Mathf.Max(_ctx.MovementToApply.y, 0.0f) + _ctx.GroundedGravity;
         }
         else if (isFalling)
         {

@@ -25,8 +25,8 @@ public class PlayerEquipmentManager : MonoBehaviour
 
     private void Awake()
     {
-        // The lambda cannot be unsubscribed, so it lasts for this component's whole lifetime.
-        DPadInputs.action.performed += ctx => OnDPadInput(ctx);
+        // Removed again in OnDestroy.
+        DPadInputs.action.performed += OnDPadInput;
         
         _currentlyHeldToolOrWeapon = _equippedToolsOrWeapons[0];
         // Needs all four text entries assigned; the loop indexes the tools array with the text
@@ -61,6 +61,11 @@ public class PlayerEquipmentManager : MonoBehaviour
                 _equippedToolsOrWeapons[i].SetActive(false);
             }
         }
+    }
+
+    private void OnDestroy()
+    {
+        DPadInputs.action.performed -= OnDPadInput;
     }
 
     void OnDPadInput(InputAction.CallbackContext ctx)

@@ -83,6 +83,12 @@ public class PlayerMovement : MonoBehaviour
         // We want to normalize it so we don't go faster diagonally.
         direction.Normalize();
 
+        // On the ground the fall starts again from rest.
+        if (cc.isGrounded)
+        {
+            ySpeed = 0;
+        }
+
         // Make it so we don't just float on downward slopes
         ySpeed += Physics.gravity.y * Time.deltaTime;
         // Player velocity is the components of our direction, input, and speed.

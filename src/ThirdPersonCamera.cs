@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 
 /// <summary>
-/// Orbits the camera around cameraTarget at the distance measured in Start, tilting from the camera
-/// input's y value.
+/// Orbits the camera around cameraTarget at the distance measured in Start, turning by the camera
+/// input's x value and tilting by its y value.
 /// </summary>
 public class ThirdPersonCamera : MonoBehaviour
 {
@@ -28,9 +28,16 @@ public class ThirdPersonCamera : MonoBehaviour
     private void Awake()
     {
         // set up input event handlers
-        cameraInput.action.started += ctx => OnCameraInput(ctx);
-        cameraInput.action.performed += ctx => OnCameraInput(ctx);
-        cameraInput.action.canceled += ctx => OnCameraInput(ctx);
+        cameraInput.action.started += OnCameraInput;
+        cameraInput.action.performed += OnCameraInput;
+        cameraInput.action.canceled += OnCameraInput;
+    }
+
+    private void OnDestroy()
+    {
+        cameraInput.action.started -= OnCameraInput;
+        cameraInput.action.performed -= OnCameraInput;
+        cameraInput.action.canceled -= OnCameraInput;
     }
 
     private void Start()
@@ -41,7 +48,7 @@ public class ThirdPersonCamera : MonoBehaviour
         // get the angle values based on current lookat of Camera
         Vector3 angles = transform.eulerAngles;
         xAngle = angles.y;
-        // This value is replaced in the first LateUpdate, which derives the tilt from input only.
+        // The starting tilt, which camera input then raises or lowers.
         yAngleInput = angles.x;
 
     }
@@ -49,7 +56,8 @@ public class ThirdPersonCamera : MonoBehaviour
     private void LateUpdate()
     {
         // use late update to override position after all game objects have updated
-        yAngleInput = ClampAngle(currentRotationInput.y, minTiltAngle, maxTiltAngle);
+        xAngle += currentRotationInput.x * rotationSpeed;
+        yAngleInput = ClampAngle(yAngleInput + currentRotationInput.y * tiltSpeed, minTiltAngle, maxTiltAngle);
         Quaternion rotation = Quaternion.Euler(yAngleInput, xAngle, 0); // Vector3 -> (eulerAngle, xAngle, 0)
 
         Vector3 pos = cameraTarget.position - rotation * Vector3.forward * currentDistance;

@@ -89,7 +89,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void JumpLeavesTheGroundAndLandsBackInGrounded()
+    public void JumpLeavesTheGroundAndLandsBackInGroundedAndALedgeIsLeftFromRest()
     {
         var r = Player();
         r.jump.action.Press();
@@ -103,6 +103,16 @@ public class PlayerTests
         Assert.Equal("Grounded", r.Root);
         Assert.True(r.cc.isGrounded);
         Assert.Equal(1f, r.Pos.y, 1);
+
+        var ledge = Host.Make("Ledge", new Vector3(0, 1, 0));
+        Host.Box(ledge, new Vector3(2, 2, 2));
+        ledge.SetActive(true);
+        r.go.transform.position = new Vector3(0, 3, 0);
+        StandIn.Run(10f);
+        float top = r.Pos.y;
+        r.move.action.Perform(new Vector2(0, 1f));
+        StandIn.Run(0.5f);
+        Assert.True(r.Pos.z > 1.5f && top - r.Pos.y < 0.3f);
     }
 
     [Fact]
@@ -257,7 +267,9 @@ public class PlayerTests
         Assert.Equal(3f, player.transform.position.y, 2);
 
         move.action.Perform(new Vector2(0, 1));
-        StandIn.Run(1f);
+        StandIn.Run(0.5f);
+        Assert.InRange(player.transform.position.y, 2.7f, 3f);
+        StandIn.Run(0.5f);
         Assert.Equal(4f, player.transform.position.x, 0);
         Assert.Equal(0f, player.transform.position.z, 2);
         Assert.True(Vector3.Angle(player.transform.forward, Vector3.right) < 1f);

@@ -215,6 +215,11 @@ public class WorldTests
         StandIn.Run(0.9f);
         melee.action.Press();
         Assert.Equal(6f, health.Health);
+
+        UnityEngine.Object.Destroy(player);
+        StandIn.Step();
+        dpad.action.Perform(new Vector2(0, 1));
+        Assert.Equal(Color.red, texts[1].color);
     }
 
     [Fact]
@@ -321,7 +326,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void ThirdPersonCameraKeepsItsDistanceAndClampsTheTilt()
+    public void ThirdPersonCameraOrbitsAtItsDistanceAndClampsTheTilt()
     {
         StandIn.Reset();
         var look = Host.Action("Look");
@@ -338,6 +343,13 @@ public class WorldTests
         look.action.Perform(new Vector2(0, -50));
         StandIn.Step();
         Assert.Equal(330f, camera.transform.eulerAngles.x, 1);
+        Assert.Equal(5f, Vector3.Distance(camera.transform.position, target.transform.position), 2);
+        look.action.Perform(new Vector2(2, 0));
+        StandIn.Step();
+        look.action.Release();
+        StandIn.Step();
+        Assert.Equal(330f, camera.transform.eulerAngles.x, 1);
+        Assert.Equal(10f, camera.transform.eulerAngles.y, 1);
         Assert.Equal(5f, Vector3.Distance(camera.transform.position, target.transform.position), 2);
 
         StandIn.DrawGizmos();
