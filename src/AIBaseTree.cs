@@ -203,9 +203,9 @@ public class AIBaseTree : MonoBehaviour
         // happens when the guard is sighted and IDLE.
         if (playerSighted && state == ActionState.IDLE)
         {
-            npcAnimator.SetBool("isPatrolling", false);
-            npcAnimator.SetBool("isChasing", true);
-            npcAnimator.SetBool("isSearching", false);
+            npcAnimator.SetBool("IsPatrolling", false);
+            npcAnimator.SetBool("IsChasing", true);
+            npcAnimator.SetBool("IsSearching", false);
             npcAnimator.CrossFade("Chase", 0.1f);
             Debug.Log("I WILL CHASE");
             return Node.Status.FAILURE;
@@ -322,9 +322,7 @@ public class AIBaseTree : MonoBehaviour
 
         target = playerLocation;
 
-        // Measured against the destination before it is updated below, so this is the distance to
-        // where the player was last frame.
-        float distance = Vector3.Distance(ai.destination, this.gameObject.transform.GetChild(0).gameObject.transform.position);
+        float distance = Vector3.Distance(target.position, this.gameObject.transform.GetChild(0).gameObject.transform.position);
 
         if (target != null && ai != null)
         {
@@ -339,9 +337,9 @@ public class AIBaseTree : MonoBehaviour
             searchComplete = false;
             returnedToPatrol = false;
             lastKnownPosition = target.position;
-            npcAnimator.SetBool("isPatrolling", false);
-            npcAnimator.SetBool("isChasing", false);
-            npcAnimator.SetBool("isSearching", true);
+            npcAnimator.SetBool("IsPatrolling", false);
+            npcAnimator.SetBool("IsChasing", false);
+            npcAnimator.SetBool("IsSearching", true);
             npcAnimator.SetBool("CheckLastKnown", true);
             npcAnimator.CrossFade("CheckLastKnownPosition", 0.1f);
             Debug.Log("I've lost her!");
@@ -384,14 +382,13 @@ public class AIBaseTree : MonoBehaviour
         state = ActionState.WORKING;
         
         target = player.transform.GetChild(0).gameObject.transform;
-        // Distance is taken from the agent position, unlike Chasing, which uses the previous
-        // destination.
+        // Distance is taken from the agent position, while Chasing measures from the body.
         float distance = Vector3.Distance(ai.position, target.position);
 
         //Restricts enemy movement.
         npcRB.constraints = RigidbodyConstraints.FreezePositionX;
-        npcRB.constraints = RigidbodyConstraints.FreezePositionY;
-        npcRB.constraints = RigidbodyConstraints.FreezeRotationX;
+        npcRB.constraints |= RigidbodyConstraints.FreezePositionY;
+        npcRB.constraints |= RigidbodyConstraints.FreezeRotationX;
         npcBody.transform.LookAt(target.position);
 
         //Check if player has left range.
@@ -416,9 +413,9 @@ public class AIBaseTree : MonoBehaviour
 
         if (playerSighted && state == ActionState.IDLE )
         {
-            npcAnimator.SetBool("isPatrolling", false);
-            npcAnimator.SetBool("isChasing", true);
-            npcAnimator.SetBool("isSearching", false);
+            npcAnimator.SetBool("IsPatrolling", false);
+            npcAnimator.SetBool("IsChasing", true);
+            npcAnimator.SetBool("IsSearching", false);
             npcAnimator.CrossFade("Chase", 0.1f);
             Debug.Log("Does this even fucking work?");
             return Node.Status.FAILURE;
@@ -530,9 +527,9 @@ public class AIBaseTree : MonoBehaviour
     {
         if (playerSighted && state == ActionState.IDLE)
         {
-            npcAnimator.SetBool("isPatrolling", false);
-            npcAnimator.SetBool("isChasing", true);
-            npcAnimator.SetBool("isSearching", false);
+            npcAnimator.SetBool("IsPatrolling", false);
+            npcAnimator.SetBool("IsChasing", true);
+            npcAnimator.SetBool("IsSearching", false);
             Debug.Log("No but seriously?");
             return Node.Status.FAILURE;
         }
@@ -547,8 +544,8 @@ public class AIBaseTree : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets the spawn point as the destination every tick and reports SUCCESS only when the agent
-    /// position equals it.
+    /// Sets the spawn point as the destination every tick and reports SUCCESS once the agent is
+    /// within distanceThreshold of it.
     /// </summary>
     public Node.Status WalkBackToSpawnPoint(Vector3 returnPoint)
     {
@@ -559,7 +556,7 @@ public class AIBaseTree : MonoBehaviour
             ai.destination = returnPoint;
         }
 
-        if (ai.position == ai.destination)
+        if (Vector3.Distance(ai.position, ai.destination) < distanceThreshold)
         {
             Debug.Log("I have returned to my position");
             returnedToPatrol = true;

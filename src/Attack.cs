@@ -105,9 +105,7 @@ public class Attack : ActionNode
             }
 
             Quaternion projectileRotation = Quaternion.LookRotation(attackTarget.transform.position - projectileSpawnPoint.position);
-            // Spawns with the muzzle's own rotation, so the muzzle must face the player for shots
-            // to aim.
-            Instantiate(projectilePrefab, projectileSpawnPoint.position, projectileSpawnPoint.rotation);
+            Instantiate(projectilePrefab, projectileSpawnPoint.position, projectileRotation);
             lastShotTime = Time.time;
             shotsFired++;
 

@@ -59,11 +59,11 @@ public class Chase : ActionNode
 
         target = player.transform.GetChild(0).gameObject.transform;
 
-        // Uses the destination from the last frame, before this frame's update below.
-        float distanceToDestination = Vector3.Distance(context.ai.destination, context.gameObject.transform.GetChild(0).gameObject.transform.position);
+        float distanceToDestination = Vector3.Distance(target.position, context.gameObject.transform.GetChild(0).gameObject.transform.position);
 
         if (target != null && context.ai != null)
         {
+            context.ai.isStopped = false;
             context.ai.destination = target.position;
             context.ai.SearchPath();
         }

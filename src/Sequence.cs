@@ -22,10 +22,10 @@ public class Sequence : Node
                 return Status.RUNNING;
             }
 
-            // FAILURE is passed up without resetting currentChild, so the next tick resumes at the
-            // same child.
+            // FAILURE is passed up and the sequence starts again from its first child.
             if(childstatus == Status.FAILURE)
             {
+                currentChild = 0;
                 return childstatus;
             }
 

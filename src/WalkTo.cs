@@ -33,7 +33,11 @@ public class WalkTo : ActionNode
     protected override State OnUpdate()
     {
         Debug.Log("HELLO: " + gatherPoint);
-        // If placeToGather was null and no event fired, this throws.
+        // With no gather point stored there is nowhere to walk to.
+        if (gatherPoint == null)
+        {
+            return State.Failure;
+        }
         target = gatherPoint.transform;
         context.ai.maxSpeed = 2f;
         float distanceToDestination = Vector3.Distance(target.position, context.gameObject.transform.GetChild(0).gameObject.transform.position);

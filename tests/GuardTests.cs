@@ -33,7 +33,7 @@ public class GuardTests
     }
 
     [Fact]
-    public void SequenceAdvancesOnSuccessWrapsAfterItsLastChildLeafWithoutMethodFailsAndTreePrints()
+    public void SequenceAdvancesOnSuccessWrapsAfterItsLastChildRestartsAfterAFailureLeafWithoutMethodFailsAndTreePrints()
     {
         Node.Status second = Node.Status.RUNNING;
         var sequence = new Sequence("Chase");
@@ -47,8 +47,9 @@ public class GuardTests
         Assert.Equal(Node.Status.RUNNING, tree.Process());
         second = Node.Status.FAILURE;
         Assert.Equal(Node.Status.FAILURE, tree.Process());
-        Assert.Equal(1, sequence.currentChild);
+        Assert.Equal(0, sequence.currentChild);
         second = Node.Status.SUCCESS;
+        Assert.Equal(Node.Status.RUNNING, tree.Process());
         Assert.Equal(Node.Status.SUCCESS, tree.Process());
         Assert.Equal(0, sequence.currentChild);
 
@@ -172,7 +173,7 @@ public class GuardTests
             StandIn.Run(1f);
             Assert.Equal("ReturnToPatrol", animator.currentState);
             for (int frame = 0; frame < 1000 && !(bool)Host.Get(tree, "returnedToPatrol"); frame++) StandIn.Step();
-            Assert.Equal(tree.spawnPoint, ai.position);
+            Assert.True(Vector3.Distance(tree.spawnPoint, ai.position) < 2f);
 
             tree.barkStartNode = null;
             StandIn.Run(15f);

@@ -75,7 +75,7 @@ public class KiwiTests
     public void GuardTreeChasesHoldsInMeleeThenChecksSearchesAndReturnsOrFailsOnASighting()
     {
         StandIn.Reset();
-        var player = Host.PlayerUnderComponents(new Vector3(0, 1, 8));
+        var player = Host.PlayerUnderComponents(new Vector3(0, 1, -30));
         Host.Runner("Barks", "Bark System");
         var chase = Node<Chase>(("distanceThreshold", 2f));
         var attack = Node<Attack>(("distanceThreshold", 3f));
@@ -86,6 +86,11 @@ public class KiwiTests
             Composite<Sequencer>(check, search, back));
         var (guard, ai, animator, _) = Guard(root, Vector3.zero);
 
+        for (int frame = 0; frame < 1000 && animator.currentState != "Patrol Idle"; frame++) StandIn.Step();
+        player.transform.position = ai.position + new Vector3(0, 1, 8);
+        var log = Host.Capture(() => StandIn.Run(0.5f));
+        Assert.Contains("Chasing", log);
+        Assert.DoesNotContain("range", log);
         for (int frame = 0; frame < 500 && !attack.started; frame++) StandIn.Step();
         Assert.Equal(KiwiNode.State.Success, chase.state);
         Assert.True(Vector3.Distance(ai.position, player.transform.position) < 3f);
@@ -133,7 +138,7 @@ public class KiwiTests
     public void RangedAttackFiresFiveShotsThreeSecondsApartPausesAndEndsWhenThePlayerLeaves()
     {
         StandIn.Reset();
-        var player = Host.PlayerUnderComponents(new Vector3(0, 1, 6));
+        var player = Host.PlayerUnderComponents(new Vector3(4, 1, 6));
         var projectile = Host.Make("Projectile");
         projectile.AddComponent<Rigidbody>().useGravity = false;
         StandIn.Asset(projectile);
@@ -143,6 +148,8 @@ public class KiwiTests
 
         StandIn.Step();
         Assert.Equal(1, Shots());
+        var shot = Object.FindObjectsOfType<Rigidbody>().Single(r => r.name == "Projectile(Clone)").transform;
+        Assert.True(Vector3.Angle(shot.forward, player.transform.position - shot.position) < 1f);
         StandIn.Run(2.9f);
         Assert.Equal(1, Shots());
         StandIn.Run(9.2f);
