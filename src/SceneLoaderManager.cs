@@ -44,9 +44,10 @@ public class SceneLoaderManager : MonoBehaviour
     void ActivateScene(Scene scene, LoadSceneMode mode)
     {
         Debug.Log("THE FUCKING ACTIVE SCENE SHOULD BE GODDAMN: " + newScene);
-        if (SceneManager.GetSceneByName(newScene).isLoaded)
+        Scene sceneToActivate = SceneManager.GetSceneByName(newScene);
+        if (sceneToActivate.isLoaded)
         {
-            SceneManager.SetActiveScene(SceneManager.GetSceneByName(newScene));
+            SceneManager.SetActiveScene(sceneToActivate);
         }
     }
 
