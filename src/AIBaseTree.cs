@@ -141,8 +141,6 @@ public class AIBaseTree : MonoBehaviour
         //Initialize Variables
         //Rigidbody reference
         npcRB = this.gameObject.transform.GetChild(0).gameObject.transform.GetComponent<Rigidbody>();
-        // Spawn point is the position of the second child, read once here. Moving that child later
-        // does not change where the guard returns.
         npcBody = this.gameObject.transform.GetChild(0).gameObject;
 
         //AI Reference
@@ -152,6 +150,8 @@ public class AIBaseTree : MonoBehaviour
         dsYarnBark = GameObject.FindGameObjectWithTag("Bark System").GetComponent<DialogueRunner>();
 
         //Sets the Spawnpoint
+        // Spawn point is the position of the second child, read once here. Moving that child later
+        // does not change where the guard returns.
         spawnPoint = this.gameObject.transform.GetChild(1).gameObject.transform.position;
 
         //Creates new behaviour tree

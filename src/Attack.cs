@@ -52,7 +52,7 @@ public class Attack : ActionNode
         projectileSpawnPoint = context.transform.GetChild(2).transform;
 
         context.ai.maxSpeed = 2f;
-        // Negative infinity lets the first shot fire at once, since the 3 s check at line 628
+        // Negative infinity lets the first shot fire at once, since the 3 s check in OnUpdate
         // passes.
         lastShotTime = Mathf.NegativeInfinity;
         shotsFired = 0;
@@ -90,7 +90,7 @@ public class Attack : ActionNode
         }
         if (context.gameObject.tag == "AIRanged")
         {
-            // The gate is 3 s between shots. After 5 shots, line 633 starts one more 3 s wait, so
+            // The gate is 3 s between shots. After 5 shots, the branch below starts one more 3 s wait, so
             // the pattern is 5 shots, then a pause, roughly 6 s apart before the next volley.
             if (Time.time - lastShotTime < 3)
             {

@@ -68,7 +68,7 @@ public class Follow : ActionNode
         }
 
 
-        // Inside distanceThreshold the agent is stopped. On the next frame line 483 starts it
+        // Inside distanceThreshold the agent is stopped. On the next frame the block above starts it
         // again, so it toggles while close.
         if (distanceToDestination < distanceThreshold)
         {

@@ -113,7 +113,7 @@ public class YarnInteractable : MonoBehaviour
     {
         Debug.Log("Changeconversationnode");
         // The QuestBox check uses this object's tag, while the others use the parent's tag. A
-        // missing parent throws at line 356.
+        // missing parent throws at the first parent check.
         if (this.gameObject.tag == "QuestBox")
         {
             if (quest.StaticInfo.QuestName == "testQuest1")
