@@ -75,14 +75,14 @@ public class RobberBehaviour : MonoBehaviour
         tree = new BehaviourTree();
         // Patrol, Search and Attack run in order. Each leaf returns SUCCESS to pass control to the
         // next one.
-        Sequence steal = new Sequence("Patrol");
-        Leaf hasMoney = new Leaf("PatrolSetPath", this.PatrolPath);
-        Leaf steal2 = new Leaf("Search", this.PatrolSearch);
-        Leaf goToDoor = new Leaf("Attack", this.PatrolFight);
-        steal.AddChild(hasMoney);
-        steal.AddChild(steal2);
-        steal.AddChild(goToDoor);
-        tree.AddChild(steal);
+        Sequence patrol = new Sequence("Patrol");
+        Leaf patrolSetPath = new Leaf("PatrolSetPath", this.PatrolPath);
+        Leaf search = new Leaf("Search", this.PatrolSearch);
+        Leaf attack = new Leaf("Attack", this.PatrolFight);
+        patrol.AddChild(patrolSetPath);
+        patrol.AddChild(search);
+        patrol.AddChild(attack);
+        tree.AddChild(patrol);
 
     }
     public Node.Status HasMoney()
