@@ -5,6 +5,6 @@ public class AwakeNotifier : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        GameEvents.NofiySceneAwoken();
+        GameEvents.NotifySceneAwoken();
     }
 }

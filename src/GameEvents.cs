@@ -47,7 +47,7 @@ public static class GameEvents
     /// <summary>
     /// Raised after a scene finishes loading so listeners can initialise.
     /// </summary>
-    public static void NofiySceneAwoken()
+    public static void NotifySceneAwoken()
     {
         if (SceneAwoken != null)
         {
