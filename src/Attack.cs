@@ -31,7 +31,7 @@ public class Attack : ActionNode
     {
         playerSighted = true;
         // Assumes the hierarchy context object → child 0 → child 0 holds the Animator.
-        npcAnimator = context.gameObject.transform.GetChild(0).gameObject.transform.GetChild(0).gameObject.transform.gameObject.transform.GetComponent<Animator>();
+        npcAnimator = context.gameObject.transform.GetChild(0).gameObject.transform.GetChild(0).gameObject.transform.GetComponent<Animator>();
         //if the npc is a ranged enemy, they will have their attack distance upped
         if (context.gameObject.tag == "AIRanged")
         {

@@ -25,7 +25,7 @@ public class Chase : ActionNode
     {
         Debug.Log("ChaseStarted");
         playerSighted = true;
-        npcAnimator = context.gameObject.transform.GetChild(0).gameObject.transform.GetChild(0).gameObject.transform.gameObject.transform.GetComponent<Animator>(); 
+        npcAnimator = context.gameObject.transform.GetChild(0).gameObject.transform.GetChild(0).gameObject.transform.GetComponent<Animator>(); 
         //If the npc is ranged, they can see much farther before they stop chasing
         if (context.gameObject.tag == "AIRanged")
         {

@@ -19,7 +19,7 @@ public class CheckLastKnownPosition : ActionNode
 
     protected override void OnStart()
     {
-        npcAnimator = context.gameObject.transform.GetChild(0).gameObject.transform.GetChild(0).gameObject.transform.gameObject.transform.GetComponent<Animator>();
+        npcAnimator = context.gameObject.transform.GetChild(0).gameObject.transform.GetChild(0).gameObject.transform.GetComponent<Animator>();
         playerSighted = false;
         FieldOfView.PlayerFound += PlayerSighted;
         FieldOfView.PlayerLost += PlayerLost;
