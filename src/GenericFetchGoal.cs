@@ -49,8 +49,8 @@ public class GenericFetchGoal : QuestGoal
         // if there is a dependency set here, update that var in yarn
         if (YarnDependency)
         {
-            VariableStorage.TryGetValue(VariableNameInVariableStorage, out bool temp);
-            VariableStorage.SetValue(VariableNameInVariableStorage, temp = true);
+            VariableStorage.TryGetValue(VariableNameInVariableStorage, out bool _);
+            VariableStorage.SetValue(VariableNameInVariableStorage, true);
         }
     }
 }
